@@ -1,0 +1,45 @@
+using Xamarin;
+using Xamarin.Forms;
+using Microsoft.WindowsAzure.MobileServices;
+
+using QuickTodo;
+using Newtonsoft.Json;
+
+namespace TodoXaml
+{
+	/// <summary>
+	/// A store branch of a chain, with coordinates stored as float. JSON names match the property
+	/// names.
+	/// </summary>
+	public class StoreLocation
+	{
+
+		public StoreLocation()
+		{
+
+		}
+
+
+		[JsonProperty(PropertyName = "id")]
+		public string id { get; set; }
+
+
+		[JsonProperty(PropertyName = "StoreChainId")]
+		public string StoreChainId { get; set; }
+
+
+		[JsonProperty(PropertyName = "StoreName")]
+		public string StoreName { get; set; }
+
+		[JsonProperty(PropertyName = "Address")]
+		public string Address { get; set; }
+
+		[JsonProperty(PropertyName = "Latitude")]
+		public float Latitude { get; set; }
+
+		[JsonProperty(PropertyName = "Longitude")]
+		public float Longitude { get; set; }
+
+	}
+
+}

@@ -11,21 +11,15 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Android.OS;
-using Android.Graphics;
-using Android.Graphics.Drawables;
-using Android.Speech.Tts;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Facebook;
-using Xamarin.Facebook.AppEvents;
 using Xamarin.Facebook.Login;
-using Xamarin.Facebook.Login.Widget;
 using Xamarin.Facebook.Share;
 using Xamarin.Facebook.Share.Model;
 using Xamarin.Facebook.Share.Widget;
 
 using Microsoft.WindowsAzure.MobileServices;
-using Xamarin.Forms.Labs.Droid.Mvvm;
 
 namespace TodoXaml
 {
@@ -84,6 +78,8 @@ namespace TodoXaml
             categoryTable = Client.GetTable<Category>();
             categoryManager = new CategoryManager(categoryTable);
             App.SetCategoryManager(categoryManager);
+
+            App.NotificationManager = new NotificationManager(Client.GetTable<Notification>());
 
 
 

@@ -5,6 +5,8 @@ using Android.Views;
 using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+
+[assembly: ExportRenderer(typeof(TodoXaml.FaceBookImage), typeof(TodoXaml.FaceBookImageRenderer))]
 namespace TodoXaml
 {
 	using Xamarin.Facebook.Share.Widget;

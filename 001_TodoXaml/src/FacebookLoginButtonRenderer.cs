@@ -13,6 +13,9 @@ using System.Net.Http;
 using Android.Runtime;
 using Android.Views;
 
+[assembly: ExportRenderer(typeof(TodoXaml.FacebookLoginButton), typeof(TodoXaml.FacebookLoginButtonRendererAndroid))]
+[assembly: ExportRenderer(typeof(TodoXaml.LoginAuth0), typeof(TodoXaml.LoginAuth0Renderer))]
+
 namespace TodoXaml
 {
     using Android.App;

@@ -152,6 +152,7 @@ namespace TodoXaml
 					ErrorMsg = errmsg,
 					ErrorSended = false
 				};
+				Database.SaveItemErrorLog (elog_lite);
 			}
 		}
 
@@ -345,6 +346,23 @@ namespace TodoXaml
 
 
 		public static List<Notification> notifications = new List<Notification>();
+
+		public static NotificationManager NotificationManager { get; set;}
+
+		public static Queue<OperationCompleted> OpQueue = new Queue<OperationCompleted>();
+
+		// Shared screen state that HomeView resets on every appearance.
+		public static string CurrentStore, PostalCode, Province, City, Sector, Street;
+		public static string GlobalBannerAction, GlobalBannerSearchStr, GlobalBannerSearchOn, GlobalBannerUrl, GlobalBannerStoreChainId;
+		public static string selectStoreChainCity, selectBranchStoreName, selectStoreChainId, selectStoreBranchId;
+		public static string selectStoreBranchAddress, selectStoreBranchSector, selectStoreBranchStreet, selectStoreBranchNumber;
+		public static string showStoreChainId, HostName, UserIP, SearchStrManager, UserTrackingId;
+		public static bool UpdateUIPreferences, UpdateUIValriNix, UpdateUIShowCatalog, UpdateUIProfile, isBannerActive, IsUserLoggedIn;
+		public static bool UpdateUIEditUserProfile, UpdateUIScanPlus, UpdateGuestSearch, UpdateUIHome;
+		public static int TPGPreferenceEnter, StatusValueManager;
+		public static double CoordinateLatitude, CoordinateLongitude;
+		public static double Temp_UPDATED_LATITUDE, Temp_UPDATED_LONGITUDE, UPDATED_LATITUDE, UPDATED_LONGITUDE;
+		public static DateTimeOffset VariablesDateEntered;
 
 
 
@@ -948,6 +966,15 @@ namespace TodoXaml
 						App.storeRegions.Add (sr1);
 
 					}
+
+				// Stores whose region lies within its RatioKm of the position; no position, none.
+				regions = await ClientManager.GetTable<Region>().ToListAsync ();
+				if (PositionStatus == string.Empty) {
+					await GetPosition ();
+				}
+				storeRegionsFound = storeRegions.Where (sr => PositionStatus == "OK" && regions.Any (r => r.id == sr.RegionId &&
+					GeoCodeCalc.CalcDistance (Latitude, Longitude, r.Latitude, r.Longitude, GeoCodeCalcMeasurement.Kilometers) <= r.RatioKm))
+					.Select (sr => sr.StoreId).ToList ();
 
 			} catch (Exception ex) {
 				SaveError ("LoadData-5::" + ex.Message);

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using System.Linq;
-using SQLite.Net.Async;
 
 namespace TodoXaml
 {
@@ -36,6 +35,7 @@ namespace TodoXaml
             database.CreateTable<ErrorLogLite>();
             database.CreateTable<ItemLite>();
             database.CreateTable<L_Realm2>();
+            database.CreateTable<Item>();
         }
 
         public IEnumerable<AuthInfo> GetItems ()
@@ -299,6 +299,33 @@ namespace TodoXaml
                 } else {
                     return database.Insert(item);
                 }
+            }
+        }
+
+        public Item GetItemBySynId (string id)
+        {
+            lock (locker) {
+                return database.Table<Item>().FirstOrDefault(x => x.id == id);
+            }
+        }
+
+        public List<Item> GetItemsBySynStore (string text)
+        {
+            lock (locker) {
+                return database.Table<Item>().Where(x => x.text == text).ToList();
+            }
+        }
+
+        /// <summary>
+        /// Inserts the list row, or replaces the stored row with the same id.
+        /// </summary>
+        public int SaveItem (Item item)
+        {
+            lock (locker) {
+                if (database.Table<Item>().FirstOrDefault(x => x.id == item.id) != null) {
+                    return database.Update(item);
+                }
+                return database.Insert(item);
             }
         }
 

@@ -1,8 +1,8 @@
+using System;
 using Xamarin;
 using Xamarin.Forms;
 using Microsoft.WindowsAzure.MobileServices;
 
-using QuickTodo;
 using Newtonsoft.Json;
 
 namespace TodoXaml
@@ -54,6 +54,18 @@ namespace TodoXaml
 
 		[JsonProperty(PropertyName = "BannerSearchStr")]
 		public string BannerSearchStr { get; set; }
+
+		[JsonProperty(PropertyName = "IsValid")]
+		public bool IsValid { get; set; }
+
+		[JsonProperty(PropertyName = "BannerStartDate")]
+		public DateTimeOffset BannerStartDate { get; set; }
+
+		[JsonProperty(PropertyName = "BannerExpiryDate")]
+		public DateTimeOffset BannerExpiryDate { get; set; }
+
+		[JsonProperty(PropertyName = "BannerImage")]
+		public string BannerImage { get; set; }
 
 	}
 

@@ -1,10 +1,7 @@
 using Xamarin;
 using Xamarin.Forms;
 using Microsoft.WindowsAzure.MobileServices;
-using Microsoft.WindowsAzure.MobileServices.SQLiteStore;
-using Microsoft.WindowsAzure.MobileServices.Sync;
 
-using QuickTodo;
 
 namespace TodoXaml
 {

@@ -2,7 +2,6 @@ using Xamarin;
 using Xamarin.Forms;
 using Microsoft.WindowsAzure.MobileServices;
 
-using QuickTodo;
 using Newtonsoft.Json;
 
 namespace TodoXaml

@@ -344,6 +344,7 @@ namespace TodoXaml
                     {
                         List<StoreLocation> myStoreLocation2 = await App.ClientManager.GetTable<StoreLocation>().Where(
                             a => a.isValid == true).ToListAsync();
+                        App.storeLocation = myStoreLocation2;
                         List<string> NotifstoreClosenameList = new List<string>();
                         foreach (StoreLocation st in myStoreLocation2)
                         {

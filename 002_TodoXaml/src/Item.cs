@@ -71,5 +71,47 @@ namespace TodoXaml
       [JsonProperty(PropertyName = "syno_5")]
       public string syno_5 { get; set; }
 
+      /// <summary>
+      /// Fields of the local list row that ShowOffersPage stores for an offer's item.
+      /// </summary>
+      [JsonProperty(PropertyName = "paraQue")]
+      public string paraQue { get; set; }
+
+      [JsonProperty(PropertyName = "tt")]
+      public string tt { get; set; }
+
+      [JsonProperty(PropertyName = "text")]
+      public string text { get; set; }
+
+      [JsonProperty(PropertyName = "brand")]
+      public string brand { get; set; }
+
+      [JsonProperty(PropertyName = "productname")]
+      public string productname { get; set; }
+
+      [JsonProperty(PropertyName = "store")]
+      public string store { get; set; }
+
+      [JsonProperty(PropertyName = "cantidad")]
+      public string cantidad { get; set; }
+
+      [JsonProperty(PropertyName = "storeid")]
+      public string storeid { get; set; }
+
+      [JsonProperty(PropertyName = "brandid")]
+      public string brandid { get; set; }
+
+      [JsonProperty(PropertyName = "ut_id")]
+      public string ut_id { get; set; }
+
+      [JsonProperty(PropertyName = "grupo_id")]
+      public string grupo_id { get; set; }
+
+      [JsonProperty(PropertyName = "realmid")]
+      public string realmid { get; set; }
+
+      [JsonProperty(PropertyName = "EstaSincronizado")]
+      public bool EstaSincronizado { get; set; }
+
    }
 }

@@ -1,8 +1,6 @@
 using Xamarin;
 using Xamarin.Forms;
-using Xamarin.Auth;
 
-using QuickTodo;
 
 namespace TodoXaml
 {

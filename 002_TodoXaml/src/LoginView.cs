@@ -66,6 +66,8 @@ namespace TodoXaml
 
         public LoginView()
         {
+            App.logview = this;
+
             imgIcon = new Image
             {
                 Source = ImageSource.FromFile("logoapp.png")
@@ -317,7 +319,7 @@ namespace TodoXaml
                     ans.UserName = usuario.First().UserName;
                     ans.UserId = usuario.First().id;
 
-                    App.Database.SaveItem<AuthInfo>(ans);
+                    App.Database.SaveItem(ans);
 
 
                     App.UserIdManager = usuario.First().id;
@@ -426,7 +428,7 @@ namespace TodoXaml
 
                 try
                 {
-                    App.Database.SaveItem<AuthInfo>(ans);
+                    App.Database.SaveItem(ans);
                 }
                 catch (Exception caught)
                 {

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using SQLite.Net.Attributes;
 using Microsoft.WindowsAzure.MobileServices;
 
-using QuickTodo;
 using Newtonsoft.Json;
 
 namespace TodoXaml

@@ -4,9 +4,7 @@ using System.Linq;
 
 using Xamarin;
 using Xamarin.Forms;
-using Xamarin.Auth;
 
-using QuickTodo;
 using System.Linq.Expressions;
 
 namespace TodoXaml

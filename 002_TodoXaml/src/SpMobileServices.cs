@@ -119,6 +119,9 @@ namespace TodoXaml
 
         [JsonProperty(PropertyName = "OfferId")]
         public string OfferId { get; set; }
+
+        [JsonProperty(PropertyName = "StoreBranchId")]
+        public string StoreBranchId { get; set; }
     }
   
     /// <summary>
@@ -221,6 +224,29 @@ namespace TodoXaml
 
         [JsonProperty(PropertyName = "RegionId")]
         public string RegionId { get; set; }
+
+        // The store's row as StoreRegionz brings it; App.LoadData copies every field.
+        public string Cargo { get; set; }
+        public string ChainName { get; set; }
+        public string Colonia { get; set; }
+        public string EMail { get; set; }
+        public string RealmId { get; set; }
+        public string RegionName { get; set; }
+        public DateTimeOffset __createdAt { get; set; }
+        public DateTimeOffset __updatedAt { get; set; }
+        public string searchkey { get; set; }
+        public string StoreAdress { get; set; }
+        public string StoreAdressNum { get; set; }
+        public string StoreChainId { get; set; }
+        public double StoreLatitude { get; set; }
+        public double StoreLongitude { get; set; }
+        public string StoreName { get; set; }
+        public string StorePhone { get; set; }
+        public string TheGeom { get; set; }
+        public string UserId { get; set; }
+        public string uvStoreId { get; set; }
+        public string uvStoreLogo { get; set; }
+        public string ZipCode { get; set; }
     }
 
     // esta clase AppVersion esta ligada a la tabla en Azure_MobileServices

@@ -2,7 +2,6 @@ using Xamarin;
 using Xamarin.Forms;
 using Microsoft.WindowsAzure.MobileServices;
 
-using QuickTodo;
 using Newtonsoft.Json;
 
 namespace TodoXaml
@@ -39,6 +38,18 @@ namespace TodoXaml
 
 		[JsonProperty(PropertyName = "Longitude")]
 		public float Longitude { get; set; }
+
+		[JsonProperty(PropertyName = "isValid")]
+		public bool isValid { get; set; }
+
+		[JsonProperty(PropertyName = "StoreBranchLatitude")]
+		public double StoreBranchLatitude { get; set; }
+
+		[JsonProperty(PropertyName = "StoreBranchLongitude")]
+		public double StoreBranchLongitude { get; set; }
+
+		[JsonProperty(PropertyName = "StoreBranchName")]
+		public string StoreBranchName { get; set; }
 
 	}
 

@@ -1,8 +1,6 @@
 using System;
-using TodoXaml.Helpers;
 using Xamarin.Forms;
 using Microsoft.WindowsAzure.MobileServices;
-using Microsoft.WindowsAzure.MobileServices.Sync;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Newtonsoft.Json;
@@ -41,6 +39,12 @@ namespace TodoXaml
         public DateTime BirthDate { get; set; }
 		[JsonProperty(PropertyName = "Gender")]
 		public string Gender { get; set; }
+
+        [JsonProperty(PropertyName = "_Realm")]
+        public string _Realm { get; set; }
+
+        [JsonProperty(PropertyName = "lastUpdated")]
+        public DateTime lastUpdated { get; set; }
         }
         #endregion
         #region AuthInfo

@@ -140,6 +140,7 @@ namespace TodoXaml
                     try
                     {
                         var notifications = await App.NotificationManager.GetTasksAsync();
+                        App.notifications = notifications;
 
                         foreach (var nt in notifications)
                         {

@@ -1,7 +1,5 @@
-using TodoXaml.Helpers;
 using Xamarin.Forms;
 using Microsoft.WindowsAzure.MobileServices;
-using Microsoft.WindowsAzure.MobileServices.Sync;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Newtonsoft.Json;

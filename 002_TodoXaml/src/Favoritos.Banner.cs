@@ -1,0 +1,10 @@
+namespace TodoXaml
+{
+    public partial class Favoritos
+    {
+        void CreateBanner()
+        {
+            BottomBanner.ShowNext(imgBanner);
+        }
+    }
+}

@@ -107,7 +107,11 @@ namespace TodoXaml
       [JsonProperty(PropertyName = "grupo_id")]
       public string grupo_id { get; set; }
 
+      /// <summary>
+      /// Not stored locally: SQLite column names ignore case, and RealmId holds the realm there.
+      /// </summary>
       [JsonProperty(PropertyName = "realmid")]
+      [SQLite.Net.Attributes.Ignore]
       public string realmid { get; set; }
 
       [JsonProperty(PropertyName = "EstaSincronizado")]

@@ -114,8 +114,7 @@ namespace Microsoft.WindowsAzure.MobileServices
                 {
                     throw new MobileServiceInvalidOperationException("The row with id '" + TableStore.IdOf(row) + "' was not found in " + name + ".");
                 }
-                JToken created = rows[index]["__createdAt"];
-                row["__createdAt"] = created == null ? null : created.DeepClone();
+                row["__createdAt"] = rows[index]["__createdAt"]?.DeepClone();
                 row["__updatedAt"] = TableStore.Now();
                 rows[index] = row;
                 store.Save(name, rows);

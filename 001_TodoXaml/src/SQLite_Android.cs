@@ -12,7 +12,7 @@ namespace TodoXaml
     {
         public SQLite.Net.SQLiteConnection GetConnection()
         {
-            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "TodoXaml.db3");
+            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create), "TodoXaml.db3");
             return new SQLite.Net.SQLiteConnection(path);
         }
     }

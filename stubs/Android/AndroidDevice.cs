@@ -77,8 +77,15 @@ namespace Android.Host
             (timerBaseline, asyncBaseline) = (Timer.ActiveCount, 0);
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, OnAlert);
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, OnActionSheet);
-            Act(() => Launch(type, new AIntent(null, type), null, -1) != null);
+            Act(() =>
+            {
+                BeforeLaunch?.Invoke();
+                return Launch(type, new AIntent(null, type), null, -1) != null;
+            });
         }
+
+        // Runs on the new UI thread before the activity is created (tests reset the app's state here).
+        public Action BeforeLaunch { get; set; }
 
         // Ends the UI thread: the pages on screen disappear and the activities are disposed (no more lifecycle calls).
         public void Stop()

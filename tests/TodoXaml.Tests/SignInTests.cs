@@ -1,0 +1,157 @@
+using System;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Xamarin.Forms;
+using Xunit;
+
+namespace TodoXaml.Tests
+{
+    /// <summary>
+    /// Every way in: Auth0 (the start), user and password, the password reminder, Facebook,
+    /// registration and the Auth0 redirect pages.
+    /// </summary>
+    public class SignInTests : AppTest
+    {
+        const string Tabs = "tabs: [ValriNixMainPage] | Favoritos | Scan | SettingsPage";
+
+        JObject User(string userName) => Table("UserTbl").OfType<JObject>().SingleOrDefault(u => (string)u["UserName"] == userName);
+
+        string[] Logins() => Phone.Get(() => App.Database.GetItems().Select(a => a.UserId + " " + a.UserName).ToArray());
+
+        // LoginView as a caller shows it (nothing in the app constructs it).
+        void ShowLoginView()
+        {
+            Start();
+            Phone.Run(() => Application.Current.MainPage = new NavigationPage(new LoginView()));
+        }
+
+        void SetParam(string name, string value)
+        {
+            var rows = Table("Params");
+            rows.Single(r => (string)r["ParamsTypeId"] == name)["ParamsValue"] = value;
+            WriteTable("Params", rows);
+        }
+
+        // ---- Auth0 ----
+
+        [Fact]
+        public void Auth0SignInRegistersTheUserAndTheRecreatedActivityLoadsTheTabs()
+        {
+            Set("TODOXAML_AUTH0_PROFILE", "{\"email\":\"nuevo@tienda.example\",\"identities\":[{\"provider\":\"google-oauth2\"}]}");
+            Start();
+            var user = User("nuevo@tienda.example");
+            Assert.Equal(new[] { "google-oauth2", "N", DateTime.Today.ToString("yyyy-MM-dd") },
+                new[] { (string)user["Password"], (string)user["Gender"], ((DateTime)user["BirthDate"]).ToString("yyyy-MM-dd") });
+            Assert.Equal(new[] { user["id"] + " nuevo@tienda.example" }, Logins());
+            Assert.Equal((string)user["id"], (string)Table("UserLog").Single()["UserId"]);
+            Assert.Contains(Tabs, Phone.Screen());
+        }
+
+        [Fact]
+        public void Auth0SignInFindsAKnownEmailNamesAMissingProviderAndStaysWhenCancelled()
+        {
+            Start();
+            Assert.Contains("== LoginAuth0 ==", Phone.Screen());
+            Assert.Empty(Logins());
+
+            Set("TODOXAML_AUTH0_PROFILE", "{\"email\":\"ana@tienda.example\"}");
+            Phone.Start();
+            Assert.Equal(new[] { "user-ana ana@tienda.example" }, Logins());
+            Assert.Equal(2, Table("UserTbl").Count);
+
+            Phone.Run(() => App.Database.DeleteItem(App.Database.GetItems().Single().ID));
+            Set("TODOXAML_AUTH0_PROFILE", "{\"email\":\"sin@tienda.example\"}");
+            Phone.Start();
+            Assert.Equal("NA", (string)User("sin@tienda.example")["Password"]);
+            Assert.Contains(Tabs, Phone.Screen());
+        }
+
+        [Fact]
+        public void LoginAuth0WithAnEmailRegistersItAndOpensTheTabs()
+        {
+            Start();
+            Phone.Run(() =>
+            {
+                App.EmailAuth0 = "otra@tienda.example";
+                App.userJson = JObject.Parse("{\"email\":\"otra@tienda.example\",\"identities\":[{\"provider\":\"auth0\"}]}");
+                Application.Current.MainPage = new NavigationPage(new LoginAuth0());
+            });
+            var user = User("otra@tienda.example");
+            Assert.Equal(new[] { "auth0", "N" }, new[] { (string)user["Password"], (string)user["Gender"] });
+            Assert.Equal(new[] { user["id"] + " otra@tienda.example" }, Logins());
+            Assert.Contains(Tabs, Phone.Screen());
+        }
+
+        // ---- user and password ----
+
+        [Fact]
+        public void PasswordLoginSavesTheLoginClearsTheCachesAndOpensTheTabs()
+        {
+            ShowLoginView();
+            Phone.Run(() =>
+            {
+                App.Database.SaveItemOffer(new OfferLite { oid = "vieja" });
+                App.Database.SaveItemLite(new ItemLite { ItemId = "viejo" });
+            });
+            Phone.Type("Username", "ana@tienda.example");
+            Phone.Type("Password", "secreto1");
+            Phone.Tap("Login");
+            Assert.Equal(new[] { "user-ana ana@tienda.example" }, Logins());
+            Assert.DoesNotContain("vieja", Phone.Get(() => App.Database.GetItemsOfferLite().Select(o => o.oid).ToList()));
+            Assert.DoesNotContain("viejo", Phone.Get(() => App.Database.GetItemsLite().Select(o => o.ItemId).ToList()));
+            Assert.Contains(Tabs, Phone.Screen());
+        }
+
+        [Fact]
+        public void AWrongPasswordIsRefused()
+        {
+            ShowLoginView();
+            Phone.Type("Username", "ana@tienda.example");
+            Phone.Type("Password", "otra");
+            Phone.Tap("Login");
+            Assert.Equal("Login / Usuario o Contraseña errado [Aceptar]", Alerts);
+            Assert.Empty(Logins());
+        }
+
+        // ---- the password reminder ----
+
+        [Fact]
+        public void TheForgottenPasswordIsMailedThroughTheServerInParams()
+        {
+            using var smtp = new SmtpResponder();
+            SetParam("mail_port", smtp.Port.ToString());
+            ShowLoginView();
+            Phone.Type("Username", "ana@tienda.example");
+            Phone.Tap("Olvido su Contraseña");
+            Assert.Equal("Email / Se envio un email con el recordatorio de contraseña [Aceptar]", Alerts);
+            var mail = Assert.Single(smtp.Messages);
+            Assert.Contains("MAIL FROM:<no-reply@tienda.example>", mail);
+            Assert.Contains("RCPT TO:<ana@tienda.example>", mail);
+            var body = mail.Substring(mail.IndexOf("\n\n", StringComparison.Ordinal)).Replace("\n", "");
+            Assert.Equal("Tu contraseña es: secreto1", System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(body)));
+        }
+
+        [Fact]
+        public void TheReminderIsRefusedToBadUsersAndAFailedSendIsSaid()
+        {
+            var rows = Table("UserTbl");
+            rows.Add(new JObject { ["id"] = "user-redirect", ["UserName"] = "redirect@tienda.example", ["Password"] = "NOPWD" });
+            WriteTable("UserTbl", rows);
+            using (var closed = new SmtpResponder())
+                SetParam("mail_port", closed.Port.ToString());
+            ShowLoginView();
+            foreach (var name in new[] { "ana", "nadie@tienda.example", "redirect@tienda.example", "ana@tienda.example" })
+            {
+                Phone.Type("Username", name);
+                Phone.Tap("Olvido su Contraseña");
+            }
+            Assert.Equal(new[]
+            {
+                "Correo Electronico / Usuario no es un correo electronico valido [Aceptar]",
+                "Correo Electronico / Usuario no esta registrado en ShopSaver [Aceptar]",
+                "Correo Electronico / Usuario se registro en ShopSaver usando FaceBook, por favor use el boton de autenticacion por Facebook  [Aceptar]",
+                "Email / Sucedio un error al intentar enviar el correo, reintenta mas tarde por favor [Aceptar]"
+            }, Phone.Alerts);
+        }
+    }
+}

@@ -128,9 +128,9 @@ namespace TodoXaml
 
 			swMale.Toggled += (object sender, ToggledEventArgs e) => {
 				if(e.Value){
-					this.gender="M";
 					this.swFemale.IsToggled=false;
 					this.swOther.IsToggled=false;
+					this.gender="M";
 				}else{
 					this.gender = String.Empty;
 				}
@@ -138,9 +138,9 @@ namespace TodoXaml
 
 			swFemale.Toggled += (object sender, ToggledEventArgs e) => {
 				if(e.Value){
-					this.gender="F";
 					this.swMale.IsToggled=false;
 					this.swOther.IsToggled=false;
+					this.gender="F";
 				}else{
 					this.gender = String.Empty;
 				}
@@ -148,9 +148,9 @@ namespace TodoXaml
 
 			swOther.Toggled += (object sender, ToggledEventArgs e) => {
 				if(e.Value){
-					this.gender="N";
 					this.swFemale.IsToggled=false;
 					this.swMale.IsToggled=false;
+					this.gender="N";
 				}else{
 					this.gender = String.Empty;
 				}

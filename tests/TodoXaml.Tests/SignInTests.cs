@@ -153,5 +153,171 @@ namespace TodoXaml.Tests
                 "Email / Sucedio un error al intentar enviar el correo, reintenta mas tarde por favor [Aceptar]"
             }, Phone.Alerts);
         }
+
+        // ---- Facebook ----
+
+        const string Luis = "{\"id\":\"10150000000000777\",\"name\":\"Luis\",\"email\":\"luis@fb.example\"}";
+
+        [Fact]
+        public void TheFacebookButtonSignsInThroughFacebookActivity()
+        {
+            Set("TODOXAML_FACEBOOK_PROFILE", Luis);
+            ShowLoginView();
+            Phone.Tap("Login Facebook");
+            var user = User("10150000000000777");
+            Assert.Equal("NOPWD", (string)user["Password"]);
+            Assert.Equal("10150000000000777", (string)Table("UserLogInfo").Single()["ClientId"]);
+            var log = Table("UserLog").Single();
+            Assert.Equal(new[] { (string)user["id"], "LOGIN", "Luis" }, new[] { (string)log["UserId"], (string)log["LogType"], (string)JObject.Parse((string)log["LogStr"])["name"] });
+            Assert.Equal(new[] { user["id"] + " 10150000000000777" }, Logins());
+            Assert.Contains(Tabs, Phone.Screen());
+        }
+
+        [Fact]
+        public void FacebookFindsAKnownUserAndACancelLeavesTheLoginPage()
+        {
+            ShowLoginView();
+            Phone.Tap("Login Facebook");
+            Assert.Contains("[Login Facebook]", Phone.Screen());
+            Assert.Empty(Table("UserLogInfo"));
+
+            Set("TODOXAML_FACEBOOK_PROFILE", "{\"id\":\"10150000000000001\",\"name\":\"Beto\"}");
+            Phone.Tap("Login Facebook");
+            Assert.Equal(new[] { "user-fb 10150000000000001" }, Logins());
+            Assert.Equal(2, Table("UserTbl").Count);
+        }
+
+        [Fact]
+        public void TheFacebookTapGestureSignsInThroughTheMobileClient()
+        {
+            Set("TODOXAML_FACEBOOK_PROFILE", Luis);
+            ShowLoginView();
+            Phone.Run(() =>
+            {
+                var button = App.logview.mainStackLayOut.Children.OfType<FacebookLoginButton>().Single();
+                button.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(button);
+            });
+            var user = User("10150000000000777");
+            Assert.Equal("NOPWD", (string)user["Password"]);
+            Assert.Equal((string)user["id"], (string)Table("UserLog").Single()["UserId"]);
+            Assert.Equal(new[] { user["id"] + " 10150000000000777" }, Logins());
+            Assert.Contains(Tabs, Phone.Screen());
+        }
+
+        // ---- registration ----
+
+        void ShowRegisView()
+        {
+            ShowLoginView();
+            Phone.Tap("Registrarse");
+        }
+
+        void FillForm(string email, string password, string confirmation, string birthDate)
+        {
+            Phone.Type("email", email);
+            Phone.Type("Password", password);
+            Phone.Type("Confirm Password", confirmation);
+            Phone.Type("F. Nacimiento", birthDate);
+        }
+
+        [Fact]
+        public void RegisteringInsertsTheUserAndOpensTheTabs()
+        {
+            ShowRegisView();
+            FillForm("nueva@tienda.example", "clave1", "clave1", "1995-03-20");
+            Phone.Tap("Masculino");
+            Phone.Tap("Femenino");
+            Phone.Tap("Register");
+            var user = User("nueva@tienda.example");
+            Assert.Equal(new[] { "clave1", "F", "1995-03-20" }, new[] { (string)user["Password"], (string)user["Gender"], ((DateTime)user["BirthDate"]).ToString("yyyy-MM-dd") });
+            Assert.Equal(new[] { 19.4326, -99.1332 }, new[] { (double)user["Latitude"], (double)user["Longitude"] });
+            Assert.Equal(new[] { user["id"] + " nueva@tienda.example" }, Logins());
+            Assert.Contains(Tabs, Phone.Screen());
+        }
+
+        [Fact]
+        public void EachCheckOfTheRegistrationFormGivesItsAlert()
+        {
+            ShowRegisView();
+            Phone.Type("email", "nueva@tienda.example");
+            Phone.Tap("Register");
+            FillForm("nueva@tienda.example", "clave1", "clave1", DateTime.Today.ToString("yyyy-MM-dd"));
+            Phone.Tap("Masculino");
+            Phone.Tap("Register");
+            FillForm("nueva@tienda.example", "clave1", "clave2", "1995-03-20");
+            Phone.Tap("Register");
+            FillForm("ana@tienda.example", "clave1", "clave1", "1995-03-20");
+            Phone.Tap("Register");
+            FillForm("nueva", "clave1", "clave1", "1995-03-20");
+            Phone.Tap("Register");
+            Set("TODOXAML_NETWORK", "off");
+            Phone.Tap("Register");
+            var missing = "Usuario / Completa la Información de email, contraseña, confirmacion de contraseña, fecha de nacimiento y genero, por favor revisa [Aceptar]";
+            Assert.Equal(new[]
+            {
+                missing, missing,
+                "Usuario / La contraseña y la confirmacion no son iguales, por favor revisalas [Aceptar]",
+                "Usuario / Usuario Ya Existe En ValriNix [Aceptar]",
+                "Correo Electronico / Correo electronico invalido [Aceptar]",
+                "Conexion / Sin Conexion A Internet [Aceptar]"
+            }, Phone.Alerts);
+            Assert.Equal(2, Table("UserTbl").Count);
+            Assert.Empty(Logins());
+        }
+
+        // ---- the Auth0 redirect pages ----
+
+        [Fact]
+        public void TheAuth0RedirectPageRegistersTheEmailLogsTheLoginAndLoads()
+        {
+            Start();
+            Phone.Run(() =>
+            {
+                App.EmailAuth0 = "redir@tienda.example";
+                App.LoginInfo = "auth0 google";
+                Application.Current.MainPage = App.GetMainPageAuth0();
+            });
+            var user = User("redir@tienda.example");
+            Assert.Equal("NOPWD", (string)user["Password"]);
+            var log = Table("UserLog").First();
+            Assert.Equal(new[] { (string)user["id"], "LOGIN", "auth0 google" }, new[] { (string)log["UserId"], (string)log["LogType"], (string)log["LogStr"] });
+            Assert.Equal(new[] { user["id"] + " redir@tienda.example" }, Logins());
+            Assert.Contains(Tabs, Phone.Screen());
+        }
+
+        [Fact]
+        public void LoginPageRedirectsAKnownEmailAndWithoutNetworkTheRedirectSaysSo()
+        {
+            Start();
+            Phone.Run(() =>
+            {
+                App.EmailAuth0 = "ana@tienda.example";
+                Application.Current.MainPage = new NavigationPage(new LoginPage());
+            });
+            Assert.Equal(new[] { "user-ana ana@tienda.example" }, Logins());
+            Assert.Equal(2, Table("UserTbl").Count);
+            Assert.Contains(Tabs, Phone.Screen());
+
+            Set("TODOXAML_NETWORK", "off");
+            Phone.Run(() => Application.Current.MainPage = App.GetMainPageAuth0());
+            Assert.Contains("Conexion / Sin Conexion A Internet [Aceptar]", Alerts);
+            Assert.Contains("== RedirectLoginPageAuth0 ==", Phone.Screen());
+        }
+
+        [Fact]
+        public void PagesPushLoginAuth0WhileNobodyIsSignedIn()
+        {
+            Start();
+            Phone.Run(() => Application.Current.MainPage = new BaseContentPage());
+            Assert.Contains("== LoginAuth0 == (modal)", Phone.Screen());
+            Phone.Run(() => Application.Current.MainPage = new ProfilePage());
+            Assert.Contains("== LoginAuth0 == (modal)", Phone.Screen());
+            Phone.Run(() =>
+            {
+                App.EmailAuth0 = "ana@tienda.example";
+                Application.Current.MainPage = new ProfilePage();
+            });
+            Assert.Contains("== ProfilePage ==", Phone.Screen());
+        }
     }
 }

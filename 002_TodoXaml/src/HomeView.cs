@@ -73,8 +73,9 @@ namespace TodoXaml
                 IsVisible = false,
             };
             bv = new BoxView() { BackgroundColor = Color.Transparent, };
-            scrollview = new ScrollView() { };
+            scrollview = new ScrollView() { Content = this.VerticalStack };
             OnExecution = "N";
+            Content = scrollview;
         }
 
         protected override void OnDisappearing()
@@ -236,9 +237,8 @@ namespace TodoXaml
                         {
                             App.BannerStoreChainId = String.Empty;
                         }
-                        // This assumes the page's parent is a TabbedPage and the search screen is
-                        // its third tab (index 2); any other parent fails the cast.
-                        TabbedPage myParentScreen = (TabbedPage)this.Parent;
+                        // The search screen is the third tab (index 2) of the app's tab container.
+                        TabbedPage myParentScreen = App.myTabbedPage;
                         myParentScreen.CurrentPage = myParentScreen.Children[2];
                     }
                     // The tapped banner hides itself after a single use and the tap is always

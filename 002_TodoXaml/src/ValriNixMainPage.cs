@@ -133,14 +133,15 @@ namespace TodoXaml
             }
 
             // Runs on the UI thread without blocking the constructor. Every notification returned
-            // by the local manager is deleted from the backend table one at a time.
+            // by the local manager is added to App.notifications (Scan, a ValriNixMainPage too,
+            // reads the table after this page) and deleted from the backend table one at a time.
             Device.BeginInvokeOnMainThread(
                 async () =>
                 {
                     try
                     {
                         var notifications = await App.NotificationManager.GetTasksAsync();
-                        App.notifications = notifications;
+                        App.notifications.AddRange(notifications);
 
                         foreach (var nt in notifications)
                         {

@@ -174,6 +174,8 @@ namespace TodoXaml.Tests
             Assert.Contains("< Bienvenida", screen);
             Assert.Contains("web http://tienda.example/cafe", screen);
             Assert.Equal("banner-home-n", (string)Table("UserAction").Single()["BannerId"]);
+            Phone.Tap("Regresar");
+            Assert.Contains("== HomeView ==", Phone.Screen());
         }
 
         [Fact]

@@ -869,6 +869,7 @@ namespace TodoXaml
 
 
 						var ofl = App.OfferApi2OfferLite (offerapi);
+						ofl.ID = App.Database.GetItemOfferLite (offerapi.id)?.ID ?? 0;
 						App.Database.SaveItemOffer (ofl);
 
 						App.strFirstRun = "Yes";

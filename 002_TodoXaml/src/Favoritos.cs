@@ -386,6 +386,7 @@ namespace TodoXaml
 
 			stack3.Children.Add(logo);
 			stack2.Children.Add(RealmPicker);
+			stack2.Children.Add(btnAddProdct);
 
 			grid.Children.Add(stack3, 0, 0);
 			Grid.SetRow(stack3, 0);

@@ -47,9 +47,6 @@ namespace TodoXaml
 					if (cx == null)
 					{
 						Item c = new Item();
-						// c is the same object as item, not a copy, so the assignments below
-						// change the caller's item too, including item.id.
-						c = item;
 						c.id = cp.itemid;
 						c.paraQue = item.paraQue;
 						c.tt = item.text;
@@ -99,7 +96,6 @@ namespace TodoXaml
 					if (cx == null)
 					{
 						Item c = new Item();
-						c = item;
 						c.id = cp.itemid;
 						c.paraQue = item.paraQue;
 						c.tt = item.text;
@@ -165,7 +161,6 @@ namespace TodoXaml
 					if (cx == null)
 					{
 						Item c = new Item();
-						c = item;
 						c.id = cp.itemid;
 						c.paraQue = item.paraQue;
 						c.tt = item.text;

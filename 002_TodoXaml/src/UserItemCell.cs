@@ -35,9 +35,9 @@ namespace TodoXaml
 				App.IsConn = App.ConnServ.IsConnected();
 				if (!App.IsConn)
 				{
-					// The alert is shown on the ContentPage reached by walking four parents up
-					// from the image, so this only works with that exact nesting.
-					await ((ContentPage)((StackLayout)((ListView)((StackLayout)((Image)fav).ParentView).ParentView).ParentView).ParentView).DisplayAlert("Conexion", "Sin Conexion A Internet", "Aceptar");
+					// The alert is shown on the ContentPage reached by walking five parents up
+					// from the image (row, list, page stack, absolute layout, page).
+					await ((ContentPage)((AbsoluteLayout)((StackLayout)((ListView)((StackLayout)((Image)fav).ParentView).ParentView).ParentView).ParentView).ParentView).DisplayAlert("Conexion", "Sin Conexion A Internet", "Aceptar");
 					return;
 
 				}
@@ -81,7 +81,7 @@ namespace TodoXaml
 				}
 				catch (Exception ex)
 				{
-					await ((ContentPage)((StackLayout)((ListView)((StackLayout)((Image)fav).ParentView).ParentView).ParentView).ParentView).DisplayAlert("Conexion", ex.Message, "Aceptar");
+					await ((ContentPage)((AbsoluteLayout)((StackLayout)((ListView)((StackLayout)((Image)fav).ParentView).ParentView).ParentView).ParentView).ParentView).DisplayAlert("Conexion", ex.Message, "Aceptar");
 				}
 			};
 			fav.GestureRecognizers.Add(favimg);
@@ -96,7 +96,7 @@ namespace TodoXaml
 				App.IsConn = App.ConnServ.IsConnected();
 				if (!App.IsConn)
 				{
-					await ((ContentPage)((StackLayout)((ListView)((StackLayout)((Image)delfav).ParentView).ParentView).ParentView).ParentView).DisplayAlert("Conexion", "Sin Conexion A Internet", "Aceptar");
+					await ((ContentPage)((AbsoluteLayout)((StackLayout)((ListView)((StackLayout)((Image)delfav).ParentView).ParentView).ParentView).ParentView).ParentView).DisplayAlert("Conexion", "Sin Conexion A Internet", "Aceptar");
 					return;
 
 				}
@@ -132,6 +132,7 @@ namespace TodoXaml
 				VerticalOptions = LayoutOptions.Start,
 				HorizontalOptions = LayoutOptions.StartAndExpand,
 				Children = { 
+					fav,
 					grid,
 					delfav,
 				}

@@ -46,7 +46,7 @@ namespace TodoXaml
         Realm RealmSelected;
         SearchBar searchBar = new SearchBar();
         Label lblSavings = new Label { HorizontalTextAlignment = TextAlignment.Center };
-        List<OfferApi> OfferFound;
+        List<OfferApi> OfferFound = new List<OfferApi>();
         /// <summary>
         /// Counts how many times the page has appeared. A value of 1 runs the full first load, and
         /// higher values run only the incremental refresh.
@@ -288,7 +288,7 @@ namespace TodoXaml
 
                         if (OfferFound.Count() > 0)
                         {
-                            if (RealmPicker.Items[RealmPicker.SelectedIndex].ToString() != "Todos los Comercios")
+                            if (StorePicker.Items[StorePicker.SelectedIndex].ToString() != "Todos los Comercios")
                             {
                                 // "N" formats the total with group separators and two decimals,
                                 // and ".00" is then removed. For example, 1234 becomes "1,234.00"
@@ -499,6 +499,7 @@ namespace TodoXaml
 
             stackBtn.Children.Add(imgAhorros);
             mainStackLayOut.Children.Add(stackBtn);
+            mainStackLayOut.Children.Add(lblSavings);
 
             // ACTIVITY INDICATOR
             mainStackLayOut.Children.Add(activity);
@@ -1109,9 +1110,9 @@ namespace TodoXaml
                         {
                             StoreChainSelected = Sc.Where(x => x.id == App.BannerStoreChainId).First();
                             var notfound = 0;
-                            foreach (var storeChain in Sc)
+                            foreach (var storeChainName in StorePicker.Items)
                             {
-                                if (StorePicker.Items.Where(x => x == storeChain.StoreChainName).Count() > 0)
+                                if (storeChainName == StoreChainSelected.StoreChainName)
                                 {
                                     break;
                                 }
@@ -1129,11 +1130,9 @@ namespace TodoXaml
                         {
                             SearchText();
                         }
-                        // Banner values are used once. They are cleared so the next appearance
-                        // shows the normal list.
+                        // Banner values are used once.
                         App.BannerStoreChainId = string.Empty;
                         App.BannerSearchStr = string.Empty;
-                        searchBar.Text = string.Empty;
                     }
                     // Binds OfferFound, which the branch above or the banner search has just set.
                     lv.ItemsSource = OfferFound;
@@ -1194,6 +1193,7 @@ namespace TodoXaml
                              ($"getofferaux?offertype=O&userid={App.UserIdManager}&realmid=TODAS LAS CATEGORIAS&upddate={last_date_str2}", HttpMethod.Get, null);
                         if (itApiList.Count() > 0)
                         {
+                            isChanged = true;
                             foreach (var oa in itApiList)
                             {
                                 OfferLite offerLite = App.OfferApi2OfferLite(oa);
@@ -1214,6 +1214,7 @@ namespace TodoXaml
 
                         if (itApiList.Count() > 0)
                         {
+                            isChanged = true;
                             foreach (var oa in itApiList)
                             {
                                 var index = App.OfferApiManager.FindIndex(x => x.id == oa.id);
@@ -1251,6 +1252,7 @@ namespace TodoXaml
                             ($"getitemaux?userid={App.UserIdManager}&realmid={App.RealManager}&upddate={last_date_str4}", HttpMethod.Get, null);
                         if (itItApiList.Count() > 0)
                         {
+                            isChanged = true;
                             App.UpdateItemLite(itItApiList);
                             foreach (var oa in itItApiList)
                             {
@@ -1288,9 +1290,9 @@ namespace TodoXaml
                             {
                                 StoreChainSelected = Sc.Where(x => x.id == App.BannerStoreChainId).First();
                                 var notfound = 0;
-                                foreach (var storeChain in Sc)
+                                foreach (var storeChainName in StorePicker.Items)
                                 {
-                                    if (StorePicker.Items.Where(x => x == storeChain.StoreChainName).Count() > 0)
+                                    if (storeChainName == StoreChainSelected.StoreChainName)
                                     {
                                         break;
                                     }
@@ -1304,16 +1306,7 @@ namespace TodoXaml
                                 searchBar.Text = App.BannerSearchStr;
                             }
 
-                            if (searchBar.Text != null && searchBar.Text != string.Empty)
-                            {
-                                SearchText();
-                            }
-                            // Clears the bar only when a banner had filled it, and leaves text the
-                            // user typed alone.
-                            if (App.BannerStoreChainId != string.Empty || App.BannerSearchStr != string.Empty)
-                            {
-                                searchBar.Text = string.Empty;
-                            }
+                            SearchText();
                             App.BannerStoreChainId = string.Empty;
                             App.BannerSearchStr = string.Empty;
                         }
@@ -1537,8 +1530,7 @@ namespace TodoXaml
                     return;
                 }
 
-                // searchWords was split earlier from the text as typed.
-                searchStr = RemoveDiacritics(searchStr);
+                searchWords = RemoveDiacritics(searchStr).Split(new char[0], StringSplitOptions.RemoveEmptyEntries);
                 OfferFound.Clear();
 
                 // Words are combined with OR. Every item matching any word is collected, and
@@ -1598,7 +1590,7 @@ namespace TodoXaml
                 {
                     if (StoreChainSelected.StoreChainName != "Todos los Comercios" && realmStr != "Todas las Categorias")
                     {
-                        lblSavings.Text = String.Format("{0} Especiales{1}", OfferFound.Count(), offers.Count().ToString("N").Replace(".00", string.Empty));
+                        lblSavings.Text = String.Format("{0} Especiales de {1}", OfferFound.Count(), offers.Count().ToString("N").Replace(".00", string.Empty));
                     }
                     else
                     {
@@ -1736,7 +1728,7 @@ namespace TodoXaml
                 return 0;
             }
 
-            searchStr = RemoveDiacritics(searchStr);
+            searchWords = RemoveDiacritics(searchStr).Split(new char[0], StringSplitOptions.RemoveEmptyEntries);
 
             foreach (string searchWord in searchWords)
             {

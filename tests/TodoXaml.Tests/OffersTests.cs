@@ -304,7 +304,7 @@ namespace TodoXaml.Tests
 
             Phone.Tap("facebook.png", 3);
 
-            var until = DateTimeOffset.Parse("2030-12-31T23:59:59Z").ToString("d");
+            var until = Phone.Get(() => App.OfferApiManager.Single(o => o.id == "offer-30").OfferUntil.ToString("d"));
             Assert.Contains("FACEBOOK SHARE: Agua Jumex 1 L / Agua Jumex a precio especial, Precio: $40.40, Valido hasta: " + until, Log.ToString());
         }
 

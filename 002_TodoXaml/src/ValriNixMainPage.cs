@@ -1127,10 +1127,7 @@ namespace TodoXaml
                         {
                             searchBar.Text = App.BannerSearchStr;
                         }
-                        if (searchBar.Text != null && searchBar.Text != string.Empty)
-                        {
-                            SearchText();
-                        }
+                        SearchText();
                         // Banner values are used once.
                         App.BannerStoreChainId = string.Empty;
                         App.BannerSearchStr = string.Empty;

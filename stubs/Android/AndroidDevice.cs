@@ -76,7 +76,6 @@ namespace Android.Host
             looper = new Looper(this);
             (timerBaseline, asyncBaseline) = (Timer.ActiveCount, 0);
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, OnAlert);
-            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, OnActionSheet);
             Act(() =>
             {
                 BeforeLaunch?.Invoke();
@@ -112,7 +111,6 @@ namespace Android.Host
                 timers.Clear();
             }
             MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
-            MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
             activities.Clear();
             callers.Clear();
             looper = null;
@@ -355,13 +353,6 @@ namespace Android.Host
         {
             Shown("ALERT: ", args.Title + " / " + args.Message + " [" + (args.Accept ?? args.Cancel) + "]");
             Post(() => args.SetResult(args.Accept != null));
-        }
-
-        void OnActionSheet(Page page, ActionSheetArguments args)
-        {
-            var buttons = (args.Buttons ?? Enumerable.Empty<string>()).Concat(new[] { args.Destruction, args.Cancel }).Where(b => b != null).ToList();
-            Shown("ACTION SHEET: ", args.Title + " / " + string.Join(" | ", buttons) + " [" + buttons.FirstOrDefault() + "]");
-            Post(() => args.SetResult(buttons.FirstOrDefault()));
         }
 
         void Shown(string prefix, string text)

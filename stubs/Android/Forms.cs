@@ -25,7 +25,7 @@ namespace Xamarin.Forms
             Device.SetIdiom(TargetIdiom.Phone);
             Ticker.SetDefault(new HostTicker());
             DependencyService.Register<ISystemResourcesProvider, HostSystemResources>();
-            Xamarin.Forms.Internals.Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute), typeof(ExportCellAttribute), typeof(ExportImageSourceHandlerAttribute) });
+            Xamarin.Forms.Internals.Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
         }
     }
 
@@ -35,18 +35,6 @@ namespace Xamarin.Forms
         public ExportRendererAttribute(Type handler, Type target) : base(handler, target) { }
 
         public ExportRendererAttribute(Type handler, Type target, Type[] supportedVisuals) : base(handler, target, supportedVisuals) { }
-    }
-
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class ExportCellAttribute : HandlerAttribute
-    {
-        public ExportCellAttribute(Type handler, Type target) : base(handler, target) { }
-    }
-
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class ExportImageSourceHandlerAttribute : HandlerAttribute
-    {
-        public ExportImageSourceHandlerAttribute(Type handler, Type target) : base(handler, target) { }
     }
 
     sealed class HostPlatformServices : IPlatformServices

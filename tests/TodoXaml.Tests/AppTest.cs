@@ -108,6 +108,7 @@ namespace TodoXaml.Tests
         public void Dispose()
         {
             Phone.Stop();
+            Directory.Delete(Root, true);
         }
     }
 }

@@ -70,13 +70,15 @@ namespace Android.Host
             return SetInput(item, placeholder, text);
         });
 
-        // The same with "PLACEHOLDER TEXT" in one string.
+        // The same with "PLACEHOLDER TEXT" in one string; the text keeps its trailing spaces, and one space
+        // follows the placeholder's words even where the placeholder itself ends in a space.
         public bool Type(string placeholderAndText) => Act(() =>
         {
-            var line = placeholderAndText.Trim();
-            var item = Collect().Where(i => i.Kind == "input" && i.Name.Length > 0 && (Same(line, i.Name) || line.StartsWith(i.Name + " ", StringComparison.OrdinalIgnoreCase)))
-                .OrderByDescending(i => i.Name.Length).FirstOrDefault();
-            return SetInput(item, line, item == null ? null : line.Substring(Math.Min(line.Length, item.Name.Length + 1)));
+            var line = placeholderAndText.TrimStart();
+            var item = Collect().Where(i => i.Kind == "input" && i.Name.Trim().Length > 0
+                    && (Same(line, i.Name) || line.StartsWith(i.Name.TrimEnd() + " ", StringComparison.OrdinalIgnoreCase)))
+                .OrderByDescending(i => i.Name.TrimEnd().Length).FirstOrDefault();
+            return SetInput(item, line, item == null ? null : line.Substring(Math.Min(line.Length, item.Name.TrimEnd().Length + 1)));
         });
 
         // Selects an item of a Picker: Pick(item), Pick(title, item) or Pick("title item").

@@ -23,6 +23,7 @@ device.Screen();
 string line;
 while (!device.Ended && (line = Console.ReadLine()) != null)
 {
+    string typed = line.TrimEnd('\r').TrimStart(); // "type" keeps the spaces typed after the text
     line = line.Trim();
     if (line.Length == 0)
         continue;
@@ -45,7 +46,7 @@ while (!device.Ended && (line = Console.ReadLine()) != null)
                 device.Tap(rest);
             break;
         case "type":
-            device.Type(rest);
+            device.Type(space < 0 ? "" : typed.Substring(space + 1).TrimStart());
             break;
         case "pick":
             device.Pick(rest);

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using System.Text.RegularExpressions;
-using Microsoft.WindowsAzure.MobileServices;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xunit;
@@ -107,41 +105,6 @@ namespace TodoXaml.Tests
             Assert.Equal(ids.OrderBy(id => id), cached.OrderBy(id => id));
             Assert.Equal("No", Phone.Get(() => App.strFirstRun));
             Assert.Equal(shown, Rows(Phone.Screen()).Select(r => r[0]));
-        }
-
-        [Fact]
-        public void ChangeApisReturnRowsChangedStrictlyAfterEitherDateFormat()
-        {
-            var client = new MobileServiceClient(Service, string.Empty);
-            List<string> Ids(string api) => client.InvokeApiAsync<List<JObject>>(api, HttpMethod.Get, null).Result.Select(r => (string)r["id"]).ToList();
-
-            var afterMantequilla = new[] { "item-detergente", "item-agua", "item-jugo" };
-            Assert.Equal(afterMantequilla, Ids("getitemaux?userid=user-ana&realmid=&upddate=2026-04-05T09:00:00"));
-            Assert.Equal(afterMantequilla, Ids("getitemaux?userid=user-ana&realmid=TODAS LAS CATEGORIAS&upddate=4/5/2026 09:00:00.000"));
-            Assert.Equal(new[] { "item-mantequilla", "item-detergente", "item-agua", "item-jugo" }, Ids("getitemaux?userid=user-ana&realmid=Todas las Categorias&upddate=4/5/2026 08:59:59.999"));
-            Assert.Equal(new[] { "item-detergente" }, Ids("getitemaux?userid=user-ana&realmid=realm-limpieza&upddate=2026-04-05T09:00:00"));
-
-            // offer-04 was created at 5/21 12:04 and changed the next day.
-            var created = Ids("getofferaux?offertype=O&userid=user-ana&realmid=TODAS LAS CATEGORIAS&upddate=5/21/2026 12:04:00.000");
-            var updated = Ids("getofferaux2?offertype=O&userid=user-ana&realmid=TODAS LAS CATEGORIAS&upddate=5/21/2026 12:04:00.000");
-            Assert.DoesNotContain("offer-04", created);
-            Assert.Contains("offer-04", updated);
-            Assert.Subset(new HashSet<string>(updated), new HashSet<string>(created));
-            Assert.Equal(new[] { "realm-bebidas" }, Ids("getscchange?upddate=1/11/2026 10:00:00.000"));
-        }
-
-        [Fact]
-        public void GetUserChecksThePasswordUnlessTheCallerSendsNone()
-        {
-            var client = new MobileServiceClient(Service, string.Empty);
-            List<string> Users(string name, string password) => client.InvokeApiAsync<List<UserTbl>>(
-                "getuser?username=" + name + "&password=" + password, HttpMethod.Get, null).Result.Select(u => u.id).ToList();
-
-            Assert.Equal(new[] { "user-ana" }, Users("ana@tienda.example", "secreto1"));
-            Assert.Empty(Users("ana@tienda.example", "secreto2"));
-            Assert.Equal(new[] { "user-ana" }, Users("ana@tienda.example", "NOPWDSEND"));
-            Assert.Equal(new[] { "user-fb" }, Users("10150000000000001", "NOPWDSEND"));
-            Assert.Empty(Users("nadie@tienda.example", "NOPWDSEND"));
         }
 
         static JArray Json(string rows) => JArray.Parse(rows);

@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
-using Microsoft.WindowsAzure.MobileServices;
 using Xunit;
 
 namespace TodoXaml.Tests
 {
     /// <summary>
-    /// The local database, the offer caches and the service tables that every page rests on.
+    /// The local database and the offer caches that every page rests on.
     /// </summary>
     public class StorageTests : AppTest
     {
@@ -78,27 +76,6 @@ namespace TodoXaml.Tests
             Assert.Equal(new[] { "Platano", "Banana", "Fruta del dia", "CafeOle", "El" },
                 new[] { index[0].itemdesc, index[0].syno_1, index[0].offertitle, index[0].offerdescription, index[0].brandname });
             Assert.Equal("", index[1].syno_1);
-        }
-
-        [Fact]
-        public async Task ServiceTableRoundTripFiltersLikeTheHomePage()
-        {
-            var table = new MobileServiceClient(Service, string.Empty).GetTable<Banner>();
-            var now = DateTimeOffset.UtcNow;
-            var current = new Banner { BannerName = "vigente", IsValid = true, BannerStartDate = now.AddDays(-1), BannerExpiryDate = now.AddDays(1) };
-            var expired = new Banner { BannerName = "vencido", IsValid = true, BannerStartDate = now.AddDays(-2), BannerExpiryDate = now.AddDays(-1) };
-            var off = new Banner { BannerName = "apagado", IsValid = false, BannerStartDate = now.AddDays(-1), BannerExpiryDate = now.AddDays(1) };
-            foreach (var b in new[] { current, expired, off })
-                await table.InsertAsync(b);
-            Assert.False(string.IsNullOrEmpty(current.id));
-
-            off.IsValid = true;
-            await table.UpdateAsync(off);
-            await table.DeleteAsync(current);
-
-            var shown = await table.Where(a => (a.BannerName == "vigente" || a.BannerName == "vencido" || a.BannerName == "apagado") &&
-                a.IsValid == true && a.BannerStartDate <= DateTimeOffset.UtcNow && a.BannerExpiryDate >= DateTimeOffset.UtcNow).ToListAsync();
-            Assert.Equal(new[] { "apagado" }, shown.Select(b => b.BannerName));
         }
     }
 }

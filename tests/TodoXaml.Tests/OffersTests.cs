@@ -37,6 +37,30 @@ namespace TodoXaml.Tests
 
         static JObject Row(JArray rows, string id) => rows.OfType<JObject>().Single(r => (string)r["id"] == id);
 
+        /// <summary>
+        /// In the service: adds offer-nueva (a copy of offer-30, "Aceite Nuevo 1 L") created at ADDED, renames
+        /// item-agua at ADDED and offer-19 at CHANGED; changed offers are asked for after the newest update
+        /// time, which includes the added one's.
+        /// </summary>
+        void ChangeTheService(string added, string changed)
+        {
+            Edit("Offer", rows =>
+            {
+                var offer = (JObject)Row(rows, "offer-30").DeepClone();
+                offer["id"] = "offer-nueva";
+                offer["OfferTitle"] = "Aceite Nuevo 1 L";
+                offer["__createdAt"] = offer["__updatedAt"] = added;
+                rows.Add(offer);
+                Row(rows, "offer-19")["OfferTitle"] = "Agua Bonafont 4x3";
+                Row(rows, "offer-19")["__updatedAt"] = changed;
+            });
+            Edit("Item", rows =>
+            {
+                Row(rows, "item-agua")["ItemDesc"] = "Agua purificada";
+                Row(rows, "item-agua")["__updatedAt"] = added;
+            });
+        }
+
         /// <summary>Another tab (one that does not sync offers itself) and back: the page appears again.</summary>
         void BackToTheTab()
         {
@@ -89,22 +113,7 @@ namespace TodoXaml.Tests
             // in the service rebuild the list then.
             Phone.Tap("Agua Jumex 1 L");
             Phone.Tap("<");
-            Edit("Offer", rows =>
-            {
-                var added = (JObject)Row(rows, "offer-30").DeepClone();
-                added["id"] = "offer-nueva";
-                added["OfferTitle"] = "Aceite Nuevo 1 L";
-                added["__createdAt"] = added["__updatedAt"] = "2026-12-01T10:00:00.000Z";
-                rows.Add(added);
-                Row(rows, "offer-19")["OfferTitle"] = "Agua Bonafont 4x3";
-                // Changed offers are asked for after the newest update time, which includes the added one's.
-                Row(rows, "offer-19")["__updatedAt"] = "2026-12-01T11:00:00.000Z";
-            });
-            Edit("Item", rows =>
-            {
-                Row(rows, "item-agua")["ItemDesc"] = "Agua purificada";
-                Row(rows, "item-agua")["__updatedAt"] = "2026-12-01T10:00:00.000Z";
-            });
+            ChangeTheService(added: "2026-12-01T10:00:00.000Z", changed: "2026-12-01T11:00:00.000Z");
             Edit("Realm", rows => rows.Add(new JObject { ["id"] = "realm-frutas", ["RealmName"] = "Frutas", ["orden"] = 4, ["__updatedAt"] = "2026-12-01T10:00:00.000Z" }));
 
             BackToTheTab();
@@ -133,20 +142,7 @@ namespace TodoXaml.Tests
             Edit("Offer", rows => Row(rows, "offer-05")["__createdAt"] = Row(rows, "offer-05")["__updatedAt"] = newest);
             Edit("Item", rows => Row(rows, "item-jugo")["__updatedAt"] = newest);
             Start(signedIn: true);
-            Edit("Offer", rows =>
-            {
-                var added = (JObject)Row(rows, "offer-30").DeepClone();
-                added["id"] = "offer-nueva";
-                added["__createdAt"] = added["__updatedAt"] = "2026-11-26T04:30:00.001Z";
-                rows.Add(added);
-                Row(rows, "offer-19")["OfferTitle"] = "Agua Bonafont 4x3";
-                Row(rows, "offer-19")["__updatedAt"] = "2026-11-26T04:30:00.002Z";
-            });
-            Edit("Item", rows =>
-            {
-                Row(rows, "item-agua")["ItemDesc"] = "Agua purificada";
-                Row(rows, "item-agua")["__updatedAt"] = "2026-11-26T04:30:00.001Z";
-            });
+            ChangeTheService(added: "2026-11-26T04:30:00.001Z", changed: "2026-11-26T04:30:00.002Z");
 
             BackToTheTab();
 

@@ -145,6 +145,9 @@ namespace TodoXaml
             }
             catch (Exception e)
             {
+                // A failed lookup is not "no such user": the sign-in is tried again on the next resume.
+                await App.logview.DisplayAlert("Login", e.Message, "Aceptar");
+                return;
             }
 
             if (result.Count == 0)
@@ -164,6 +167,8 @@ namespace TodoXaml
                 }
                 catch (Exception e)
                 {
+                    await App.logview.DisplayAlert("Registro De Usuarios", e.Message, "Aceptar");
+                    return;
                 }
             }
        
@@ -246,7 +251,9 @@ namespace TodoXaml
                     App.BannerStoreChainId = query.First().StoreChainId;
                 }
 
-                App.myTabbedPage.CurrentPage = App.myTabbedPage.Children[2];
+                // Before the tabs exist the offers page reads the chain when it first appears.
+                if (App.myTabbedPage != null)
+                    App.myTabbedPage.CurrentPage = App.myTabbedPage.Children[2];
             }
 
             s = intent.GetStringExtra("Action") ?? "Data not available";

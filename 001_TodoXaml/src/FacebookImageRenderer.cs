@@ -28,6 +28,10 @@ namespace TodoXaml
 		{
 			//SHARE FACEBOOK
 			base.OnElementChanged(e);
+			// The button and its handlers are made once, for the first element; they read the
+			// element of the moment when tapped.
+			if (e.OldElement != null || e.NewElement == null)
+				return;
 
 			var activity = this.Context as Activity;
 			// The Facebook SDK must be initialized before a ShareButton is created.

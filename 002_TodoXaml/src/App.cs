@@ -139,11 +139,12 @@ namespace TodoXaml
 
             App.IsConn = App.ConnServ.IsConnected();
 
-            // With no connection the page stays on the loading screen; since the counter is
-            // already past 1, a later appearance will not retry.
+            // With no connection the page stays on the loading screen; the counter is set back
+            // so that a later appearance tries again.
             if (App.IsConn == false)
             {
                 await DisplayAlert("Conexion", "Sin Conexion A Internet", "Aceptar");
+                appearing = 0;
                 return;
             }
 
@@ -153,14 +154,13 @@ namespace TodoXaml
                 App.AppVersions = await App.ClientManager.GetTable<AppVersion>().ToListAsync();
                 var appVersions_1 = App.AppVersions;
 
-                // FirstOrDefault gives null when no row matches this device OS, and the next line
-                // then throws; the catch block below takes it but only shows an alert for the two
-                // timeout messages.
+                // FirstOrDefault gives null when no row matches this device OS; the version then
+                // reads as 0.
                 AppVersion currentAppVersion = appVersions_1.Where(x => x.DeviceOS == App.__DeviceOSGlobal).FirstOrDefault();
                 // Dots are stripped to compare versions as one integer, e.g. "1.2.3" becomes 123.
                 // This assumes each part stays one digit, since "1.10.0" gives 1100 and outranks
                 // "2.0.0" at 200.
-                int aVs = System.Convert.ToInt32(currentAppVersion.__AppVersion.Replace(".", string.Empty));
+                int aVs = System.Convert.ToInt32(currentAppVersion?.__AppVersion.Replace(".", string.Empty));
                 int forceAppDefinition = 0;
                 string showUpdatesInfo = string.Empty;
 
@@ -246,11 +246,16 @@ namespace TodoXaml
                 activity.IsVisible = false;
                 activity.IsEnabled = false;
 
-                // Only these two exact message texts produce an alert; any other failure leaves
-                // the loading screen shown with no message.
-                if (message.ToString() == "A Task was cancelled" || message.ToString() == "Error: The request has timed out.")
+                // A cancelled task or a timed-out request is told as a connection problem; any
+                // other failure is saved and shown with its message.
+                if (ex is OperationCanceledException || message.ToString() == "Error: The request has timed out.")
                 {
                     await DisplayAlert("INICIO", "Algo ha sucedido con tu conexion a internet, reinicia la aplicacion y vuelve a intentar", "ACEPTAR");
+                }
+                else
+                {
+                    App.SaveError("LoadingView::" + message);
+                    await DisplayAlert("INICIO", message, "ACEPTAR");
                 }
 
 

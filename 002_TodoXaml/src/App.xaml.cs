@@ -806,9 +806,9 @@ namespace TodoXaml
 						var it = new GetItemInOffer ();
 						it.id = o.id;
 						it.offerid = o.id;
-						it.offertitle = RemoveDiacriticsGen (o.OfferTitle);
-						it.offerdescription = RemoveDiacriticsGen (o.OfferDescription);
-						it.brandname = RemoveDiacriticsGen (o.BrandName);
+						it.offertitle = RemoveDiacriticsGen (o.OfferTitle ?? string.Empty);
+						it.offerdescription = RemoveDiacriticsGen (o.OfferDescription ?? string.Empty);
+						it.brandname = RemoveDiacriticsGen (o.BrandName ?? string.Empty);
 						it.realmId = o.RealmId;
 
 						string[] itemdet = item1.Split('|');
@@ -860,7 +860,13 @@ namespace TodoXaml
 
 			try{
 
-				OfferApiManager = await App.ClientManager.InvokeApiAsync<List<OfferApi>>(String.Concat("getoffergen?offertype=O&userid=",UserIdManager),System.Net.Http.HttpMethod.Get,null);
+				// A failed request leaves no offers from the service, so the cache below is used.
+				try {
+					OfferApiManager = await App.ClientManager.InvokeApiAsync<List<OfferApi>>(String.Concat("getoffergen?offertype=O&userid=",UserIdManager),System.Net.Http.HttpMethod.Get,null);
+				} catch (Exception exo) {
+					SaveError ("LoadData-1::" + exo.Message);
+					OfferApiManager = new List<OfferApi>();
+				}
 
 
 				foreach (var offerapi in OfferApiManager) {
@@ -1000,9 +1006,9 @@ namespace TodoXaml
 							var it = new GetItemInOffer ();
 							it.id = o.id;
 							it.offerid = o.id;
-							it.offertitle = RemoveDiacriticsGen (o.OfferTitle);
-							it.offerdescription = RemoveDiacriticsGen (o.OfferDescription);
-							it.brandname = RemoveDiacriticsGen (o.BrandName);
+							it.offertitle = RemoveDiacriticsGen (o.OfferTitle ?? string.Empty);
+							it.offerdescription = RemoveDiacriticsGen (o.OfferDescription ?? string.Empty);
+							it.brandname = RemoveDiacriticsGen (o.BrandName ?? string.Empty);
 							it.realmId = o.RealmId;
 
 
@@ -1088,8 +1094,8 @@ namespace TodoXaml
 
 			// Spherical law of cosines with a radius of 6371 km, so the result is in kilometres.
 			// This uses a different radius from GeoCodeCalc's 6367 km, so the two methods give
-			// slightly different numbers.
-			return Math.Acos(Math.Sin(lat1) * Math.Sin(lat2) + Math.Cos(lat1) * Math.Cos(lat2) * Math.Cos(lon2 - lon1)) * 6371;
+			// slightly different numbers. Min(1, ...) keeps Acos in its domain for close points.
+			return Math.Acos(Math.Min(1, Math.Sin(lat1) * Math.Sin(lat2) + Math.Cos(lat1) * Math.Cos(lat2) * Math.Cos(lon2 - lon1))) * 6371;
 		}
 
 		public static async Task GetPosition ()

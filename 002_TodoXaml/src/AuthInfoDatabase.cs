@@ -64,7 +64,7 @@ namespace TodoXaml
         public IEnumerable<L_Realm2> GetItems_L_Realm2 ()
         {
             lock (locker) {
-                return (from i in database.Table<L_Realm2>() select i);
+                return (from i in database.Table<L_Realm2>() select i).ToList();
             }
         }
 

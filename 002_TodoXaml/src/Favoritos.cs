@@ -213,7 +213,8 @@ namespace TodoXaml
 			// empty box brings back the nReg 1/2 list.
 			searchBar.TextChanged += (sender, e) =>
 			{
-				if (searchBar.Text == null)
+				// items is null until the page has loaded its data.
+				if (searchBar.Text == null || items == null)
 					return;
 
 				List<Item> itFound;
@@ -442,9 +443,11 @@ namespace TodoXaml
 				Banner b;
 				bool RecordAction = false;
 				var imgSender = (Image)sender;
-				// The banner is found through the ClassId of the tapped image, and First() throws
-				// if no banner has that id.
-				b = App.BannerManager.Where(x => x.id == imgSender.ClassId).First();
+				// The banner is found through the ClassId of the tapped image; an image that shows
+				// no known banner does nothing.
+				b = App.BannerManager.Where(x => x.id == imgSender.ClassId).FirstOrDefault();
+				if (b == null)
+					return;
 
 				// A null or empty action is treated as URL. Unknown actions open nothing and
 				// record nothing.
@@ -498,7 +501,14 @@ namespace TodoXaml
 					userAction.StrToSearch = string.Empty;
 					userAction.BannerId = b.id;
 
-					await App.ClientManager.GetTable<UserAction>().InsertAsync(userAction);
+					try
+					{
+						await App.ClientManager.GetTable<UserAction>().InsertAsync(userAction);
+					}
+					catch (Exception ex)
+					{
+						await DisplayAlert("Conexion", ex.Message, "Aceptar");
+					}
 				}
 			};
 
@@ -528,7 +538,7 @@ namespace TodoXaml
 		/// from the server when it is empty. On later appearances it fetches only realms changed
 		/// after the newest __updatedAt and upserts them into memory and into the local database.
 		/// </summary>
-		async void ActualizaRealm(int _appearing)
+		async Task ActualizaRealm(int _appearing)
 		{
 			List<Realm> realmsApi = new List<Realm>();
 
@@ -683,6 +693,8 @@ namespace TodoXaml
 
 				if (App.ItemApiManager == null || App.OfferApiManager == null || App.ItemInOfferApiManager == null)
 				{
+					activity.IsVisible = false;
+					activity.IsRunning = false;
 					await DisplayAlert("Conexion", "Espere un momento a que se cargue la Información de la pantalla inicial", "Aceptar");
 					return;
 				}
@@ -690,13 +702,14 @@ namespace TodoXaml
 				App.IsConn = App.ConnServ.IsConnected();
 				if (!App.IsConn)
 				{
+					activity.IsVisible = false;
+					activity.IsRunning = false;
 					await DisplayAlert("Conexion", "Sin Conexion A Internet", "Aceptar");
 					return;
 				}
 
-				// Not awaited. The picker below is filled from whatever App.__Realms holds when
-				// this call reaches its first await.
-				ActualizaRealm(appearing);
+				// Awaited, so the picker below is filled with the realms just loaded.
+				await ActualizaRealm(appearing);
 				foreach (var realm in App.__Realms.OrderBy(x => x.RealmName).ToList())
 				{
 					if (RealmPicker.Items.Where(x => x == realm.RealmName).Count() == 0)
@@ -711,8 +724,9 @@ namespace TodoXaml
 				}
 
 				// The sentinel is always inserted at index 0, so this selects "all categories" and
-				// raises SelectedIndexChanged.
-				RealmPicker.SelectedIndex = 0;
+				// raises SelectedIndexChanged; a category the user picked is kept.
+				if (RealmPicker.SelectedIndex < 0)
+					RealmPicker.SelectedIndex = 0;
 				RealmPicker.WidthRequest = App.GWidht + App.GWidht + 40;
 
 				// The local item and offer tables are seeded from memory only while they are

@@ -174,8 +174,10 @@ namespace TodoXaml
         //Metodo para cargar imagenes
         private async void CreateBanner()
         {
-            // Clearing first keeps banners from stacking up when the page appears more than once.
+            // Clearing first keeps banners and their close handlers from stacking up when the
+            // page appears more than once.
             this.VerticalStack.Children.Clear();
+            this.closeImg.GestureRecognizers.Clear();
 
             // Only valid banners whose UTC start/expiry window contains now are shown. Type "N"
             // banners are tappable strips; type "B" banners are added afterwards, display only.
@@ -265,8 +267,8 @@ namespace TodoXaml
                     closeSender.IsVisible = false;
                     this.backgroundImage.IsVisible = false;
                 };
-                // A close handler is added to the shared closeImg once per "N" banner, so several
-                // handlers can stack up on it.
+                // A close handler is added to the shared closeImg once per "N" banner; the ones of
+                // an earlier appearance are cleared at the top.
                 this.closeImg.GestureRecognizers.Add(tapClose);
 
                 this.VerticalStack.Children.Add(Icono);
@@ -337,10 +339,9 @@ namespace TodoXaml
 
                     user_locationSTR = user_location_Latitude.ToString() + ", " + user_location_Longitude.ToString();
 
-                    // gpsMinDistance is used here as a number of hours, not a distance: with a
-                    // value of 2, stores are checked at most once every two hours after
-                    // App.VariablesDateEntered.
-                    if (DateTimeOffset.UtcNow >= App.VariablesDateEntered.AddHours(gpsMinDistance))
+                    // gps_mintimenotification is the number of hours: with a value of 2, stores are
+                    // checked at most once every two hours after App.VariablesDateEntered.
+                    if (DateTimeOffset.UtcNow >= App.VariablesDateEntered.AddHours(gps_mintimenotification))
                     {
                         List<StoreLocation> myStoreLocation2 = await App.ClientManager.GetTable<StoreLocation>().Where(
                             a => a.isValid == true).ToListAsync();
@@ -348,11 +349,9 @@ namespace TodoXaml
                         List<string> NotifstoreClosenameList = new List<string>();
                         foreach (StoreLocation st in myStoreLocation2)
                         {
-                            // GetDistance returns kilometres (Earth radius 6371), but 1609 is the
-                            // metres-per-mile factor, so this value is kilometres times 1609 and
-                            // is compared against gpsMinDistanceFromStore in those units; e.g. 0.5
-                            // km becomes 804.5.
-                            double distanceFromStore = GetDistance(st.StoreBranchLatitude, st.StoreBranchLongitude, user_location_Latitude, user_location_Longitude) * 1609;
+                            // GetDistance returns kilometres (Earth radius 6371); in metres it is
+                            // compared against gpsMinDistanceFromStore, e.g. 0.5 km becomes 500.
+                            double distanceFromStore = GetDistance(st.StoreBranchLatitude, st.StoreBranchLongitude, user_location_Latitude, user_location_Longitude) * 1000;
                             if (distanceFromStore <= gpsMinDistanceFromStore)
                             {
                                 // The offer table is fetched again for each nearby store; a branch
@@ -410,8 +409,9 @@ namespace TodoXaml
         }
 
         /// <summary>
-        /// Spherical law of cosines on a 6371 km radius; the result is in kilometres. Rounding can
-        /// push the Acos argument just above 1 for identical points, which gives NaN.
+        /// Spherical law of cosines on a 6371 km radius; the result is in kilometres. Min(1, ...)
+        /// keeps the Acos argument, which rounding can push just above 1 for identical points, in
+        /// its domain.
         /// </summary>
         public static double GetDistance(double lat1, double lon1, double lat2, double lon2)
         {
@@ -419,7 +419,7 @@ namespace TodoXaml
             lon1 = ToRad(lon1);
             lat2 = ToRad(lat2);
             lon2 = ToRad(lon2);
-            return Math.Acos(Math.Sin(lat1) * Math.Sin(lat2) + Math.Cos(lat1) * Math.Cos(lat2) * Math.Cos(lon2 - lon1)) * 6371;
+            return Math.Acos(Math.Min(1, Math.Sin(lat1) * Math.Sin(lat2) + Math.Cos(lat1) * Math.Cos(lat2) * Math.Cos(lon2 - lon1))) * 6371;
         }
         public enum GeoCodeCalcMeasurement : int
         {

@@ -68,7 +68,13 @@ namespace TodoXaml
 				UserTbl u = new UserTbl();
 				// The email is escaped so characters such as '+' or '&' survive in the query
 				// string; a null email is sent as empty.
-				lu =  await App.ClientManager.InvokeApiAsync<List<UserTbl>>(string.Concat("getuser?username=", Uri.EscapeDataString(App.EmailAuth0 ?? string.Empty), "&password=NOPWDSEND"), System.Net.Http.HttpMethod.Get,null);
+				try {
+					lu =  await App.ClientManager.InvokeApiAsync<List<UserTbl>>(string.Concat("getuser?username=", Uri.EscapeDataString(App.EmailAuth0 ?? string.Empty), "&password=NOPWDSEND"), System.Net.Http.HttpMethod.Get,null);
+				} catch (Exception ex)
+				{
+					await DisplayAlert("Login", ex.Message, "Aceptar");
+					return;
+				}
 				if (lu.Count>0)
 				{
 					// When several members match, only the first is used.
@@ -104,11 +110,12 @@ namespace TodoXaml
 						u.Latitude = App.Latitude;
 						u.Longitude = App.Longitude;
 						var ct1 = App.ClientManager.GetTable<UserTbl>();
-						// Insert failures are swallowed, so the code below still runs with this
-						// local object and whatever id it holds.
 						await ct1.InsertAsync (u);
 					} catch (Exception ex)
 					{
+						// Without a saved member there is no user id to sign in with.
+						await DisplayAlert("Registro De Usuarios", ex.Message, "Aceptar");
+						return;
 					}
 
 					var aol = App.Database.GetItemsOfferLite().ToList();

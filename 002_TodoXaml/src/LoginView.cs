@@ -166,7 +166,15 @@ namespace TodoXaml
                 }
 
                 List<UserTbl> usuario = new List<UserTbl>();  //Carga el nombrer
-                usuario = await App.ClientManager.GetTable<UserTbl>().Where(a => a.UserName == this.txtUsr.Text).ToListAsync();
+                try
+                {
+                    usuario = await App.ClientManager.GetTable<UserTbl>().Where(a => a.UserName == this.txtUsr.Text).ToListAsync();
+                }
+                catch (Exception)
+                {
+                    await this.DisplayAlert("Email", "Sucedio un error al intentar enviar el correo, reintenta mas tarde por favor", "Aceptar");
+                    return;
+                }
 
                 if (usuario.Count == 0)
                 {
@@ -185,7 +193,16 @@ namespace TodoXaml
                 }
 
 
-                List<Params> par = await App.ClientManager.GetTable<Params>().ToListAsync();
+                List<Params> par;
+                try
+                {
+                    par = await App.ClientManager.GetTable<Params>().ToListAsync();
+                }
+                catch (Exception)
+                {
+                    await this.DisplayAlert("Email", "Sucedio un error al intentar enviar el correo, reintenta mas tarde por favor", "Aceptar");
+                    return;
+                }
 
 
                 status = this.EmailService.CreateTestMessage3(this.txtUsr.Text, usuario.First().Password,par);
@@ -414,7 +431,16 @@ namespace TodoXaml
             AuthInfo ans;
             Exception mye = null;
 
-            usuario = await App.ClientManager.InvokeApiAsync<List<UserTbl>>("getuser?username=" + Uri.EscapeDataString(this.txtUsr.Text ?? string.Empty) + "&password=" + Uri.EscapeDataString(this.txtPwd.Text ?? string.Empty), System.Net.Http.HttpMethod.Get, null);
+            try
+            {
+                // The user and password go in the request's body, not in its address.
+                usuario = await App.ClientManager.InvokeApiAsync<Dictionary<string, string>, List<UserTbl>>("getuser", new Dictionary<string, string> { { "username", this.txtUsr.Text ?? string.Empty }, { "password", this.txtPwd.Text ?? string.Empty } }, System.Net.Http.HttpMethod.Post, null);
+            }
+            catch (Exception caught)
+            {
+                await DisplayAlert("Login", caught.Message, "Aceptar");
+                return;
+            }
 
 
             if (usuario.Count > 0)

@@ -58,15 +58,23 @@ namespace TodoXaml
 			    await DisplayAlert("Conexion", "Sin Conexion A Internet", "Aceptar");
 			    return;
 			}
+			try
+			{
 			settings = await App.ClientManager.GetTable<Setting>().ToListAsync();
 
-			// The Setting table must hold a row with this id; First throws when none matches.
+			// The Setting table must hold a row with this id; First throws when none matches,
+			// and the alert below says so.
 			var mUrl = settings.Where(a => a.id == "0D455B57-A10C-45F1-9595-84582B078E00").First().SettingStrValue;
 
 			
 			var details = new SettingsPageDetail(mUrl, "Terminos De uso", this);
 			var newpage = new NavigationPage(details);
 			await Navigation.PushModalAsync(newpage);
+			}
+			catch (Exception ex)
+			{
+			    await DisplayAlert("SETTINGS", ex.Message, "Aceptar");
+			}
 			});
 
 			lblPriv.Command = new Command(async () =>
@@ -77,13 +85,21 @@ namespace TodoXaml
 			    await DisplayAlert("Conexion", "Sin Conexion A Internet", "Aceptar");
 			    return;
 			}
+			try
+			{
 			settings = await App.ClientManager.GetTable<Setting>().ToListAsync();
 
-			// The Setting table must hold a row with this id; First throws when none matches.
+			// The Setting table must hold a row with this id; First throws when none matches,
+			// and the alert below says so.
 			var mUrl = settings.Where(a => a.id == "8EFC3C44-A18B-4892-A6DA-DA4C2D085BD3").First().SettingStrValue;
 			var details = new SettingsPageDetail(mUrl, "Politicas De Privacidad", this);
 			var newpage = new NavigationPage(details);
 			await Navigation.PushModalAsync(newpage);
+			}
+			catch (Exception ex)
+			{
+			    await DisplayAlert("SETTINGS", ex.Message, "Aceptar");
+			}
 			});
 
 			__acercade.Command = new Command(async () =>
@@ -110,9 +126,9 @@ namespace TodoXaml
 			    // "Sin Sesion" is the text set after signing out, so a second tap does nothing.
 			    if (this.lblAuth.Text == "Sin Sesion")
 			        return;
-			    // The alert has a single button, so it informs the user and the sign-out always
-			    // continues once it is closed.
-			    await DisplayAlert("Configuracion", "Cerraras tu sesion la proxima vez que ingreses se te pedirá tu Información, Deseas continuar?", "ACEPTAR");
+			    // The sign-out continues only when the user accepts.
+			    if (!await DisplayAlert("Configuracion", "Cerraras tu sesion la proxima vez que ingreses se te pedirá tu Información, Deseas continuar?", "ACEPTAR", "CANCELAR"))
+			        return;
 
 
 			    List<AuthInfo> lstAuth = new List<AuthInfo>();
@@ -157,6 +173,10 @@ namespace TodoXaml
 			try
 			{
 				base.OnAppearing();
+				// The handlers of an earlier appearance are taken off before the switches are
+				// set again; they are attached once more below.
+				gpsSwitch.OnChanged -= gpsSwitchOnChanged;
+				notifSwitch.OnChanged -= notifSwitchOnChanged;
 				App.IsConn = App.ConnServ.IsConnected();
 				// Without a connection this returns before any cell text or table sections are
 				// set, so the table stays as it was.

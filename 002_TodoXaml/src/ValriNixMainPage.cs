@@ -717,14 +717,18 @@ namespace TodoXaml
             backgroundImage.IsVisible = false;
             closeImg.IsVisible = false;
 
-            // Banner tap. The image's ClassId must hold the id of a banner in App.BannerManager,
-            // or First throws.
+            // Banner tap. The image's ClassId holds the id of a banner in App.BannerManager; an
+            // image that shows no known banner does nothing.
             var tGAImg = new TapGestureRecognizer();
             tGAImg.Tapped += async (sender, e) =>
             {
                 var imgSender = (Image)sender;
                 bool bannerClicked = false;
-                var b = App.BannerManager.Where(x => x.id == imgSender.ClassId).First();
+                var b = App.BannerManager.Where(x => x.id == imgSender.ClassId).FirstOrDefault();
+                if (b == null)
+                {
+                    return;
+                }
 
                 // A missing or empty action counts as "URL". iOS opens the link outside the app,
                 // and Android shows it in a modal WebPage.
@@ -778,8 +782,14 @@ namespace TodoXaml
                     userAction.ItemsFounded = 0;
                     userAction.StrToSearch = string.Empty;
                     userAction.BannerId = b.id;
-                    // Not wrapped in try, so a failed insert escapes the async void handler.
-                    await App.ClientManager.GetTable<UserAction>().InsertAsync(userAction);
+                    try
+                    {
+                        await App.ClientManager.GetTable<UserAction>().InsertAsync(userAction);
+                    }
+                    catch (Exception error)
+                    {
+                        await DisplayAlert("Especiales", error.Message, "Aceptar");
+                    }
                 }
             };
             imgBanner.GestureRecognizers.Add(tGAImg);
@@ -914,8 +924,7 @@ namespace TodoXaml
                         }
                     }
 
-                    // If this fails Sc stays null, and the lookups right after the alert throw
-                    // into the outer catch.
+                    // If this fails the first load is left to the next appearance.
                     try
                     {
                         Sc = await App.ClientManager.InvokeApiAsync<List<StoreChain>>
@@ -926,6 +935,8 @@ namespace TodoXaml
                     {
                         string mensaje = error.Message;
                         await DisplayAlert("Especiales", "Sin conexion a internet", "Aceptar");
+                        appearing--;
+                        return;
                     };
 
                     StoreChainSelected = Sc.Where(x => x.StoreChainName == "Todos los Comercios").FirstOrDefault();
@@ -1154,9 +1165,8 @@ namespace TodoXaml
                         #region Actualiza Sc
                         Sc = await App.ClientManager.InvokeApiAsync<List<StoreChain>>($"getsc?scid=TODOS&offertype=O&realmid={App.RealManager}", HttpMethod.Get, null);
                         Store = await App.StoreManager.GetTasksAsync();
-                        // Not awaited. Category changes are merged in the background while this
-                        // method continues.
-                        ActualizaRealm();
+                        // Category changes are merged before the pickers are filled.
+                        await ActualizaRealm();
 
                         // Adds only names not already in the picker. Renamed entries keep their
                         // old name in the list.
@@ -1333,10 +1343,9 @@ namespace TodoXaml
         }
 
         /// <summary>
-        /// async void, so callers cannot await it and its exceptions are not caught by their try
-        /// blocks.
+        /// Merges the categories changed in the service into App.__Realms and the local table.
         /// </summary>
-        async private void ActualizaRealm()
+        async private Task ActualizaRealm()
         {
             var resRealm = new List<Realm>();
             var upt = App.__Realms.Max(w => w.__updatedAt);
@@ -1541,8 +1550,8 @@ namespace TodoXaml
                         {
                             // Each field is split into words and matched by prefix. Example: "lec"
                             // matches "leche entera". Brand is matched only at the start of the
-                            // whole name. Null fields throw, and the empty catch below then
-                            // swallows the exception.
+                            // whole name. The index stores a missing text as empty, so no field
+                            // is null.
                             ItBuscar.AddRange(Iio.Where(a =>
                                 (
                                 a.itemdesc.ToLower().Split(' ').ToList().Any(y => y.StartsWith(searchWord)) ||
@@ -1592,7 +1601,7 @@ namespace TodoXaml
                     }
                     else
                     {
-                        lblSavings.Text = $"{offers.Count().ToString("N").Replace(".00", string.Empty)} Especiales";
+                        lblSavings.Text = $"{OfferFound.Count().ToString("N").Replace(".00", string.Empty)} Especiales";
                     }
                 }
                 else
@@ -1646,9 +1655,6 @@ namespace TodoXaml
             List<GetItemInOffer> ItBuscar = new List<GetItemInOffer>();
             string[] arr = new string[] { "de", "para", "con" };
 
-            // Emptied before filtering. OfferFound is replaced only when offers match, so a search
-            // with no hits ends with an empty list.
-            OfferFound.Clear();
             if (searchStr.Length == 0)
             {
                 if (StoreChainSelected.StoreChainName == "Todos los Comercios" && realmStr == "Todas las Categorias")
@@ -1726,6 +1732,10 @@ namespace TodoXaml
                 return 0;
             }
 
+            // Emptied before filtering, after the short text has returned with the list shown
+            // untouched. OfferFound is replaced only when offers match, so a search with no hits
+            // ends with an empty list.
+            OfferFound.Clear();
             searchWords = RemoveDiacritics(searchStr).Split(new char[0], StringSplitOptions.RemoveEmptyEntries);
 
             foreach (string searchWord in searchWords)
@@ -1781,7 +1791,7 @@ namespace TodoXaml
                 }
                 else
                 {
-                    lblSavings.Text = $"{offers.Count().ToString("N").Replace(".00", string.Empty)} Especiales";
+                    lblSavings.Text = $"{OfferFound.Count().ToString("N").Replace(".00", string.Empty)} Especiales";
                 }
             }
             else
@@ -1847,7 +1857,8 @@ namespace TodoXaml
             lat2 = ToRad(lat2);
             lon2 = ToRad(lon2);
             var rad = System.Math.Sin(lat1) * System.Math.Sin(lat2) + System.Math.Cos(lat1) * System.Math.Cos(lat2) * System.Math.Cos(lon2 - lon1);
-            return System.Math.Acos(rad) * 6371;
+            // Rounding can push rad just above 1 for identical points.
+            return System.Math.Acos(System.Math.Min(1, rad)) * 6371;
         }
 
         /// <summary>

@@ -29,6 +29,20 @@ namespace Microsoft.WindowsAzure.MobileServices
             return TableStore.Run(() => CustomApis.Invoke(store, apiName, parameters).ToObject<T>(TableStore.Serializer));
         }
 
+        /// <summary>The body's fields are read as the API's arguments, beside the parameters.</summary>
+        public Task<U> InvokeApiAsync<T, U>(string apiName, T body, HttpMethod method, IDictionary<string, string> parameters)
+        {
+            return TableStore.Run(() =>
+            {
+                var args = new Dictionary<string, string>(parameters ?? new Dictionary<string, string>());
+                foreach (JProperty field in JObject.FromObject(body, TableStore.Serializer).Properties())
+                {
+                    args[field.Name] = (string)field.Value;
+                }
+                return CustomApis.Invoke(store, apiName, args).ToObject<U>(TableStore.Serializer);
+            });
+        }
+
         /// <summary>
         /// Sign-in stand-in: reads TODOXAML_&lt;PROVIDER&gt;_PROFILE (a JSON object with an "id"),
         /// e.g. TODOXAML_FACEBOOK_PROFILE; unset or empty means the user cancelled.

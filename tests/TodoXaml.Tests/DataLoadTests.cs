@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
@@ -105,6 +106,21 @@ namespace TodoXaml.Tests
             Assert.Equal(ids.OrderBy(id => id), cached.OrderBy(id => id));
             Assert.Equal("No", Phone.Get(() => App.strFirstRun));
             Assert.Equal(shown, Rows(Phone.Screen()).Select(r => r[0]));
+
+            // So are they when the offers request fails.
+            File.WriteAllText(Path.Combine(Service, "Offer.json"), "[{");
+            Phone.Start();
+            Assert.Equal(ids.OrderBy(id => id), Phone.Get(() => App.OfferApiManager.Select(o => o.id).OrderBy(id => id).ToList()));
+        }
+
+        [Fact]
+        public void AnOfferWithoutTitleDescriptionOrBrandIsIndexedLikeTheOthers()
+        {
+            WriteTable("Offer", Json(@"[
+                {id:'o1', StoreId:'store-sa-centro', itemid:'item-leche|Leche;', OfferUntil:'2030-01-01T00:00:00Z'},
+                {id:'o2', StoreId:'store-sa-centro', OfferTitle:'Café', OfferDescription:'Café', BrandName:'Nescafé', itemid:'item-cafe|Café;', OfferUntil:'2030-01-01T00:00:00Z'}]"));
+            Start(signedIn: true);
+            Assert.Equal(new[] { "o1 item-leche ", "o2 item-cafe Cafe" }, Phone.Get(() => App.ItemInOfferApiManager.Select(e => e.offerid + " " + e.itemid + " " + e.offertitle).ToList()));
         }
 
         static JArray Json(string rows) => JArray.Parse(rows);

@@ -132,6 +132,25 @@ namespace TodoXaml.Tests
             Assert.Equal(new[] { "Agua Bonafont 4x3" }, changed);
             Assert.Equal("Agua purificada", item);
             Assert.Equal(4, realms);
+
+            File.WriteAllText(Path.Combine(Service, "Realm.json"), "[{");
+            BackToTheTab();
+            Assert.Contains("ESPECIALES / No se puede conectar a la base de datos [ACEPTAR]", Alerts);
+            Assert.Empty(Phone.Errors);
+        }
+
+        [Fact]
+        public void AFailedStoreChainRequestLeavesTheFirstLoadToTheNextAppearance()
+        {
+            var chains = Table("StoreChain");
+            File.WriteAllText(Path.Combine(Service, "StoreChain.json"), "[{");
+            Start(signedIn: true);
+            Assert.Equal("Especiales / Sin conexion a internet [Aceptar]", Alerts);
+
+            WriteTable("StoreChain", chains);
+            BackToTheTab();
+            Assert.Contains("picker \"Escoja un Comercio\": [Todos los Comercios] | Mercado Central | Super Ahorro | Tiendas Norte", Phone.Screen());
+            Assert.Equal(30, Rows().Count);
         }
         [Fact]
         public void TheSyncAsksForWhatIsNewerThanTheNewestDateInUtcToTheMillisecond()
@@ -260,6 +279,11 @@ namespace TodoXaml.Tests
         {
             Start(signedIn: true);
             Assert.Equal(30, Rows().Count);
+            // The search button with fewer than three letters leaves the list as it is.
+            Phone.Type("Busca tus Ahorros", "ag");
+            Phone.Search();
+            Assert.Equal(30, Rows().Count);
+            Phone.Type("Busca tus Ahorros", "");
 
             Phone.Scroll();
             var all = Table("Offer").Where(o => CentroStores.Contains((string)o["StoreId"])).Select(o => (string)o["OfferTitle"]).OrderBy(t => t);

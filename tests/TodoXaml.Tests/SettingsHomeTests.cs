@@ -56,6 +56,13 @@ namespace TodoXaml.Tests
             Phone.Tap("Activar Localizacion");
             Assert.False(On(Gps));
             Assert.True(On(Notif));
+
+            // Back on the tab, a toggle runs its handler once.
+            Phone.Tap("ValriNixMainPage");
+            Phone.Tap("SettingsPage");
+            Set("TODOXAML_NETWORK", "off");
+            Phone.Tap("Activar Localizacion");
+            Assert.Single(Phone.Alerts, a => a == "Conexion / Sin Conexion A Internet [Aceptar]");
         }
 
         [Fact]
@@ -96,6 +103,11 @@ namespace TodoXaml.Tests
             Phone.Tap("Regresar");
             Phone.Tap("Acerca De Tienda Ejemplo");
             Assert.Contains("Version / Version 2.6.18 [Aceptar]", Alerts);
+
+            WriteTable("Setting", new JArray());
+            Phone.Tap("Terminos De Uso");
+            Assert.StartsWith("SETTINGS / ", Phone.Alerts.Last());
+            Assert.Empty(Phone.Errors);
         }
 
         [Fact]
@@ -182,7 +194,7 @@ namespace TodoXaml.Tests
         public void NearbyBranchesWithOffersAlertOncePerInterval()
         {
             AddRows("StoreLocation",
-                "{'id':'lejos','StoreChainId':'chain-sa','isValid':true,'StoreBranchLatitude':19.4461,'StoreBranchLongitude':-99.1332,'StoreBranchName':'A 1.5 km'}",
+                "{'id':'lejos','StoreChainId':'chain-sa','isValid':true,'StoreBranchLatitude':19.4551,'StoreBranchLongitude':-99.1332,'StoreBranchName':'A 2.5 km'}",
                 "{'id':'sin-ofertas','StoreChainId':'chain-xx','isValid':true,'StoreBranchLatitude':19.4326,'StoreBranchLongitude':-99.1332,'StoreBranchName':'Sin ofertas'}",
                 "{'id':'no-valida','StoreChainId':'chain-sa','isValid':false,'StoreBranchLatitude':19.4326,'StoreBranchLongitude':-99.1332,'StoreBranchName':'No valida'}");
             Start(signedIn: true);
@@ -193,7 +205,7 @@ namespace TodoXaml.Tests
             Assert.Equal(("NOTIFICATION_FIRE_OK", "HOME"), ((string)fired["ActionType"], (string)fired["Screen"]));
             Assert.Equal(5, Phone.Get(() => App.storeLocation.Count));
 
-            Set("TODOXAML_LOCATION", "19.4455,-99.1332");
+            Set("TODOXAML_LOCATION", "19.4651,-99.1332");
             Listen();
             Assert.Single(Phone.Alerts);
 
@@ -284,6 +296,11 @@ namespace TodoXaml.Tests
         [Fact]
         public void AStoreIntentHandsTheBranchChainToTab2()
         {
+            // Before the tabs exist there is no tab to open.
+            Start();
+            Phone.Intent("MyData", "Especiales en Mercado Central");
+            Assert.Empty(Phone.Errors);
+
             Start(signedIn: true);
             Phone.Run(() => Application.Current.MainPage.Navigation.PushModalAsync(new RootPage()));
             Listen();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
@@ -57,6 +58,34 @@ namespace TodoXaml.Tests
             Phone.Tap("Favoritos");
             Assert.Contains("Bebidas y Jugos", Phone.Get(() => Find<Picker>(ListPage, p => true).Items.ToList()));
             Assert.Equal("Bebidas y Jugos", Phone.Get(() => App.Database.GetItemL_Realm2("realm-bebidas").RealmName));
+
+            // A realm request that fails is said on the page.
+            File.WriteAllText(Path.Combine(Service, "Realm.json"), "[{");
+            Phone.Tap("SettingsPage");
+            Phone.Tap("Favoritos");
+            Assert.StartsWith("MI LISTA / ", Phone.Alerts.Last());
+            Assert.Empty(Phone.Errors);
+        }
+
+        [Fact]
+        public void ABannerTapThatCannotBeLoggedSaysSo()
+        {
+            Start(signedIn: true);
+            Phone.Tap("Favoritos");
+            Directory.CreateDirectory(Path.Combine(Service, "UserAction.json.tmp"));
+            Phone.Tap("[image]");
+            Assert.StartsWith("Conexion / ", Phone.Alerts.Last());
+            Assert.Empty(Phone.Errors);
+        }
+
+        [Fact]
+        public void TypingBeforeTheListHasLoadedChangesNothing()
+        {
+            Start(signedIn: true);
+            Phone.Run(() => App.ItemApiManager = null);
+            Phone.Tap("Favoritos");
+            Phone.Type(SearchBox, "leche");
+            Assert.Empty(Phone.Errors);
         }
 
         [Fact]
@@ -176,6 +205,12 @@ namespace TodoXaml.Tests
             Phone.Tap("Desseleccionar Todo");
             Assert.Contains("== Favoritos == (modal)", Phone.Screen());
             Assert.Equal(2 * expected.Count, Phone.Get(() => App.OpQueue.Count));
+
+            // The category picked stays when an item's offers close.
+            Phone.Pick("Lacteos");
+            Phone.Tap("Leche");
+            Phone.Tap("<");
+            Assert.Contains("[Lacteos]", Phone.Screen());
         }
 
         void Add(string table, string row)

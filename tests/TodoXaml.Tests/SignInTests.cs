@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
@@ -82,6 +83,26 @@ namespace TodoXaml.Tests
             Assert.Contains(Tabs, Phone.Screen());
         }
 
+        [Fact]
+        public void LoginAuth0StaysWhenTheMemberCannotBeSavedOrLookedUp()
+        {
+            Start();
+            Phone.Run(() =>
+            {
+                App.EmailAuth0 = "otra@tienda.example";
+                App.userJson = JObject.Parse("{\"identities\":[{\"provider\":\"auth0\"}]}");
+                Application.Current.MainPage = new NavigationPage(new LoginAuth0());
+            });
+            Assert.StartsWith("Registro De Usuarios / ", Alerts);
+            Assert.Empty(Logins());
+            Assert.Contains("== LoginAuth0 ==", Phone.Screen());
+
+            File.WriteAllText(Path.Combine(Service, "UserTbl.json"), "[{");
+            Phone.Run(() => Application.Current.MainPage = new NavigationPage(new LoginAuth0()));
+            Assert.StartsWith("Login / ", Phone.Alerts.Last());
+            Assert.Empty(Phone.Errors);
+        }
+
         // ---- user and password ----
 
         [Fact]
@@ -110,6 +131,22 @@ namespace TodoXaml.Tests
             Phone.Type("Password", "otra");
             Phone.Tap("Login");
             Assert.Equal("Login / Usuario o Contraseña errado [Aceptar]", Alerts);
+            Assert.Empty(Logins());
+        }
+
+        [Fact]
+        public void WhenTheServiceFailsTheLoginAndTheReminderSaySo()
+        {
+            ShowLoginView();
+            File.WriteAllText(Path.Combine(Service, "UserTbl.json"), "[{");
+            Phone.Type("Username", "ana@tienda.example");
+            Phone.Type("Password", "secreto1");
+            Phone.Tap("Login");
+            Phone.Tap("Olvido su Contraseña");
+            Assert.Equal(2, Phone.Alerts.Count);
+            Assert.StartsWith("Login / ", Phone.Alerts[0]);
+            Assert.Equal("Email / Sucedio un error al intentar enviar el correo, reintenta mas tarde por favor [Aceptar]", Phone.Alerts[1]);
+            Assert.Empty(Phone.Errors);
             Assert.Empty(Logins());
         }
 
@@ -185,6 +222,31 @@ namespace TodoXaml.Tests
             Phone.Tap("Login Facebook");
             Assert.Equal(new[] { "user-fb 10150000000000001" }, Logins());
             Assert.Equal(2, Table("UserTbl").Count);
+        }
+
+        [Fact]
+        public void FacebookStopsAndSaysSoWhenTheUserCannotBeLookedUpOrSaved()
+        {
+            // A row the user lookup cannot read makes it fail; a known user is then not added again.
+            var rows = Table("UserTbl");
+            rows.Add(new JObject { ["id"] = "user-raro", ["UserName"] = new JObject() });
+            WriteTable("UserTbl", rows);
+            Set("TODOXAML_FACEBOOK_PROFILE", "{\"id\":\"10150000000000001\",\"name\":\"Beto\"}");
+            ShowLoginView();
+            Phone.Tap("Login Facebook");
+            Assert.StartsWith("Login / ", Alerts);
+            Assert.Equal(3, Table("UserTbl").Count);
+
+            // The service cannot store the new user.
+            rows.RemoveAt(2);
+            WriteTable("UserTbl", rows);
+            Directory.CreateDirectory(Path.Combine(Service, "UserTbl.json.tmp"));
+            Set("TODOXAML_FACEBOOK_PROFILE", Luis);
+            ShowLoginView();
+            Phone.Tap("Login Facebook");
+            Assert.StartsWith("Registro De Usuarios / ", Alerts);
+            Assert.Empty(Phone.Errors);
+            Assert.Empty(Logins());
         }
 
         [Fact]

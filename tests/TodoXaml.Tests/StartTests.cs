@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xunit;
 
@@ -37,6 +39,29 @@ namespace TodoXaml.Tests
             Set("TODOXAML_NETWORK", "off");
             Start(signedIn: true);
             Assert.Contains("Conexion / Sin Conexion A Internet [Aceptar]", Alerts);
+            Assert.Contains("== LoadingView ==", Phone.Screen());
+
+            // Back online, the page's next appearance starts the app.
+            Set("TODOXAML_NETWORK", null);
+            Phone.Run(() =>
+            {
+                var loading = (IPageController)((NavigationPage)Application.Current.MainPage).CurrentPage;
+                loading.SendDisappearing();
+                loading.SendAppearing();
+            });
+            Assert.Contains("tabs: [ValriNixMainPage] | Favoritos | Scan | SettingsPage", Phone.Screen());
+        }
+
+        [Fact]
+        public void WithoutAVersionRowTheAppStartsAndAnyOtherStartFailureIsShown()
+        {
+            WriteTable("AppVersion", new JArray());
+            Start(signedIn: true);
+            Assert.Contains("tabs: [ValriNixMainPage] | Favoritos | Scan | SettingsPage", Phone.Screen());
+
+            File.WriteAllText(Path.Combine(Service, "AppVersion.json"), "[{");
+            Phone.Start();
+            Assert.StartsWith("INICIO / ", Alerts);
             Assert.Contains("== LoadingView ==", Phone.Screen());
         }
     }

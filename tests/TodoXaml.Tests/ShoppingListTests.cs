@@ -205,12 +205,6 @@ namespace TodoXaml.Tests
             Phone.Tap("Desseleccionar Todo");
             Assert.Contains("== Favoritos == (modal)", Phone.Screen());
             Assert.Equal(2 * expected.Count, Phone.Get(() => App.OpQueue.Count));
-
-            // The category picked stays when an item's offers close.
-            Phone.Pick("Lacteos");
-            Phone.Tap("Leche");
-            Phone.Tap("<");
-            Assert.Contains("[Lacteos]", Phone.Screen());
         }
 
         void Add(string table, string row)

@@ -78,6 +78,12 @@ namespace TodoXaml.Tests
 
         protected void WriteTable(string name, JArray rows) => File.WriteAllText(Path.Combine(Service, name + ".json"), rows.ToString());
 
+        /// <summary>A table the service fails to read.</summary>
+        protected void BreakTable(string name) => File.WriteAllText(Path.Combine(Service, name + ".json"), "[{");
+
+        /// <summary>A table the service reads but fails to store (it saves through NAME.json.tmp).</summary>
+        protected void BlockSaving(string name) => Directory.CreateDirectory(Path.Combine(Service, name + ".json.tmp"));
+
         protected string Alerts => string.Join("\n", Phone.Alerts);
 
         /// <summary>

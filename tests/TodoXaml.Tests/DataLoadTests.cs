@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
@@ -108,7 +107,7 @@ namespace TodoXaml.Tests
             Assert.Equal(shown, Rows(Phone.Screen()).Select(r => r[0]));
 
             // So are they when the offers request fails.
-            File.WriteAllText(Path.Combine(Service, "Offer.json"), "[{");
+            BreakTable("Offer");
             Phone.Start();
             Assert.Equal(ids.OrderBy(id => id), Phone.Get(() => App.OfferApiManager.Select(o => o.id).OrderBy(id => id).ToList()));
         }

@@ -133,7 +133,7 @@ namespace TodoXaml.Tests
             Assert.Equal("Agua purificada", item);
             Assert.Equal(4, realms);
 
-            File.WriteAllText(Path.Combine(Service, "Realm.json"), "[{");
+            BreakTable("Realm");
             BackToTheTab();
             Assert.Contains("ESPECIALES / No se puede conectar a la base de datos [ACEPTAR]", Alerts);
             Assert.Empty(Phone.Errors);
@@ -143,7 +143,7 @@ namespace TodoXaml.Tests
         public void AFailedStoreChainRequestLeavesTheFirstLoadToTheNextAppearance()
         {
             var chains = Table("StoreChain");
-            File.WriteAllText(Path.Combine(Service, "StoreChain.json"), "[{");
+            BreakTable("StoreChain");
             Start(signedIn: true);
             Assert.Equal("Especiales / Sin conexion a internet [Aceptar]", Alerts);
 

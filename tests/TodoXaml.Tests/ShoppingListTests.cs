@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
@@ -60,7 +59,7 @@ namespace TodoXaml.Tests
             Assert.Equal("Bebidas y Jugos", Phone.Get(() => App.Database.GetItemL_Realm2("realm-bebidas").RealmName));
 
             // A realm request that fails is said on the page.
-            File.WriteAllText(Path.Combine(Service, "Realm.json"), "[{");
+            BreakTable("Realm");
             Phone.Tap("SettingsPage");
             Phone.Tap("Favoritos");
             Assert.StartsWith("MI LISTA / ", Phone.Alerts.Last());
@@ -72,7 +71,7 @@ namespace TodoXaml.Tests
         {
             Start(signedIn: true);
             Phone.Tap("Favoritos");
-            Directory.CreateDirectory(Path.Combine(Service, "UserAction.json.tmp"));
+            BlockSaving("UserAction");
             Phone.Tap("[image]");
             Assert.StartsWith("Conexion / ", Phone.Alerts.Last());
             Assert.Empty(Phone.Errors);

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
@@ -67,16 +66,22 @@ namespace TodoXaml.Tests
             Assert.Contains(Tabs, Phone.Screen());
         }
 
-        [Fact]
-        public void LoginAuth0WithAnEmailRegistersItAndOpensTheTabs()
+        // LoginAuth0 as a caller shows it for otra@tienda.example, with this Auth0 profile.
+        void ShowLoginAuth0(string profile)
         {
             Start();
             Phone.Run(() =>
             {
                 App.EmailAuth0 = "otra@tienda.example";
-                App.userJson = JObject.Parse("{\"email\":\"otra@tienda.example\",\"identities\":[{\"provider\":\"auth0\"}]}");
+                App.userJson = JObject.Parse(profile);
                 Application.Current.MainPage = new NavigationPage(new LoginAuth0());
             });
+        }
+
+        [Fact]
+        public void LoginAuth0WithAnEmailRegistersItAndOpensTheTabs()
+        {
+            ShowLoginAuth0("{\"email\":\"otra@tienda.example\",\"identities\":[{\"provider\":\"auth0\"}]}");
             var user = User("otra@tienda.example");
             Assert.Equal(new[] { "auth0", "N" }, new[] { (string)user["Password"], (string)user["Gender"] });
             Assert.Equal(new[] { user["id"] + " otra@tienda.example" }, Logins());
@@ -86,18 +91,12 @@ namespace TodoXaml.Tests
         [Fact]
         public void LoginAuth0StaysWhenTheMemberCannotBeSavedOrLookedUp()
         {
-            Start();
-            Phone.Run(() =>
-            {
-                App.EmailAuth0 = "otra@tienda.example";
-                App.userJson = JObject.Parse("{\"identities\":[{\"provider\":\"auth0\"}]}");
-                Application.Current.MainPage = new NavigationPage(new LoginAuth0());
-            });
+            ShowLoginAuth0("{\"identities\":[{\"provider\":\"auth0\"}]}");
             Assert.StartsWith("Registro De Usuarios / ", Alerts);
             Assert.Empty(Logins());
             Assert.Contains("== LoginAuth0 ==", Phone.Screen());
 
-            File.WriteAllText(Path.Combine(Service, "UserTbl.json"), "[{");
+            BreakTable("UserTbl");
             Phone.Run(() => Application.Current.MainPage = new NavigationPage(new LoginAuth0()));
             Assert.StartsWith("Login / ", Phone.Alerts.Last());
             Assert.Empty(Phone.Errors);
@@ -138,7 +137,7 @@ namespace TodoXaml.Tests
         public void WhenTheServiceFailsTheLoginAndTheReminderSaySo()
         {
             ShowLoginView();
-            File.WriteAllText(Path.Combine(Service, "UserTbl.json"), "[{");
+            BreakTable("UserTbl");
             Phone.Type("Username", "ana@tienda.example");
             Phone.Type("Password", "secreto1");
             Phone.Tap("Login");
@@ -240,7 +239,7 @@ namespace TodoXaml.Tests
             // The service cannot store the new user.
             rows.RemoveAt(2);
             WriteTable("UserTbl", rows);
-            Directory.CreateDirectory(Path.Combine(Service, "UserTbl.json.tmp"));
+            BlockSaving("UserTbl");
             Set("TODOXAML_FACEBOOK_PROFILE", Luis);
             ShowLoginView();
             Phone.Tap("Login Facebook");

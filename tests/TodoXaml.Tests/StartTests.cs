@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
@@ -59,7 +58,7 @@ namespace TodoXaml.Tests
             Start(signedIn: true);
             Assert.Contains("tabs: [ValriNixMainPage] | Favoritos | Scan | SettingsPage", Phone.Screen());
 
-            File.WriteAllText(Path.Combine(Service, "AppVersion.json"), "[{");
+            BreakTable("AppVersion");
             Phone.Start();
             Assert.StartsWith("INICIO / ", Alerts);
             Assert.Contains("== LoadingView ==", Phone.Screen());

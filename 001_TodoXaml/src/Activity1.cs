@@ -200,7 +200,7 @@ namespace TodoXaml
 
            
 
-            SetPage(new LoadingView());
+            SetPage(new NavigationPage(new LoadingView()));
 
         }
 

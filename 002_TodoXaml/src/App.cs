@@ -226,7 +226,7 @@ namespace TodoXaml
                 }
                 
                 // The modal is pushed first and the loading page popped after; PopAsync needs this
-                // page to sit inside a NavigationPage with a page below it.
+                // page to sit inside a NavigationPage, and does nothing when no page lies below it.
                 if (Device.OS == TargetPlatform.Android)
                 {
                     

@@ -95,7 +95,7 @@ namespace TodoXaml
 
 				LoadingView lv = new LoadingView ();
 
-				await Navigation.PushModalAsync (lv);
+				await Navigation.PushModalAsync (new NavigationPage (lv));
 
 
 			}

@@ -207,6 +207,7 @@ namespace TodoXaml.Tests
             Assert.Equal(new[] { (string)user["id"], "LOGIN", "Luis" }, new[] { (string)log["UserId"], (string)log["LogType"], (string)JObject.Parse((string)log["LogStr"])["name"] });
             Assert.Equal(new[] { user["id"] + " 10150000000000777" }, Logins());
             Assert.Contains(Tabs, Phone.Screen());
+            Assert.Empty(Phone.Alerts);
         }
 
         [Fact]
@@ -344,6 +345,7 @@ namespace TodoXaml.Tests
             Assert.Equal(new[] { (string)user["id"], "LOGIN", "auth0 google" }, new[] { (string)log["UserId"], (string)log["LogType"], (string)log["LogStr"] });
             Assert.Equal(new[] { user["id"] + " redir@tienda.example" }, Logins());
             Assert.Contains(Tabs, Phone.Screen());
+            Assert.Empty(Phone.Alerts);
         }
 
         [Fact]

@@ -2,14 +2,14 @@ using Xamarin.Forms;
 
 namespace TodoXaml
 {
-		public class ResestPaView : ContentPage
+		public class ResetPasswordView : ContentPage
 		{
 		    StackLayout mainStackLayOut;
 		    /// <summary>
 		    /// The entry and button are built with no handlers, so pressing Reset does nothing in
 		    /// this view.
 		    /// </summary>
-		    public ResestPaView ()
+		    public ResetPasswordView ()
 		    {
 		        mainStackLayOut = new StackLayout
 		        {

@@ -147,15 +147,15 @@ public class LoginAuth0Renderer : Xamarin.Forms.Platform.Android.PageRenderer
         else
         {
             var device = string.Empty;
-            if (global::Xamarin.Forms.Device.OS == TargetPlatform.iOS)
+            if (Device.OS == TargetPlatform.iOS)
             {
                 device = "iOS";
             }
-            else if (global::Xamarin.Forms.Device.OS == TargetPlatform.Android)
+            else if (Device.OS == TargetPlatform.Android)
             {
                 device = "Android";
             }
-            else if (global::Xamarin.Forms.Device.OS == TargetPlatform.WinPhone)
+            else if (Device.OS == TargetPlatform.WinPhone)
             {
                 device = "WinPhone";
             }

@@ -871,7 +871,7 @@ namespace TodoXaml
 				else
 					items = App.ItemApiManager.Where(x => x.RealmId == realmId).ToList();
 
-				itfound = items.Where(a => a.nReg == 1 || a.nReg == 2).ToList().OrderBy(o => o.nReg).ToList(); ;
+				itfound = items.Where(a => a.nReg == 1 || a.nReg == 2).ToList().OrderBy(o => o.nReg).ToList();
 
 				lv.ItemsSource = itfound;
 				var templateItem = new DataTemplate(typeof(UserItemCell));
@@ -919,15 +919,12 @@ namespace TodoXaml
 		/// </summary>
 		string RemoveDiacritics(string text)
 		{
-			int num = 0;
-			string[] array = "ÄÅÁÂÀÃäáâàãÉÊËÈéêëèÍÎÏÌíîïìÖÓÔÒÕöóôòõÜÚÛüúûùÇç'-".Select(delegate(char c)
+			int i = 0;
+			string[] accents = "ÄÅÁÂÀÃäáâàãÉÊËÈéêëèÍÎÏÌíîïìÖÓÔÒÕöóôòõÜÚÛüúûùÇç'-".Select(c => c.ToString()).ToArray();
+			foreach (string accent in accents)
 			{
-				return c.ToString();
-			}).ToArray<string>();
-			foreach (string text2 in array)
-			{
-				text = text.Replace(text2.Trim(), "AAAAAAaaaaaEEEEeeeeIIIIiiiiOOOOOoooooUUUuuuuCc  "[num].ToString().Trim());
-				num++;
+				text = text.Replace(accent.Trim(), "AAAAAAaaaaaEEEEeeeeIIIIiiiiOOOOOoooooUUUuuuuCc  "[i].ToString().Trim());
+				i++;
 			}
 			return text;
 		}

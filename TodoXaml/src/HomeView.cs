@@ -193,8 +193,8 @@ namespace TodoXaml
                 Image Icono = new Image
                 {
                     Source = ImageSource.FromStream(() => new MemoryStream(temp_backToBytes_i)),
-                    HeightRequest = Convert.ToDouble(this.Height) / 9,
-                    WidthRequest = Convert.ToDouble(this.Width),
+                    HeightRequest = this.Height / 9,
+                    WidthRequest = this.Width,
                     Aspect = Aspect.AspectFit,
                 };
                 TapGestureRecognizer tapge = new TapGestureRecognizer();
@@ -289,8 +289,8 @@ namespace TodoXaml
                     {
                         Source = ImageSource.FromStream(() => new MemoryStream(temp_backToBytes)),
                         Aspect = Aspect.AspectFit,
-                        HeightRequest = Convert.ToDouble(this.Width) / 2,
-                        WidthRequest = Convert.ToDouble(this.Width),
+                        HeightRequest = this.Width / 2,
+                        WidthRequest = this.Width,
                     };
                     this.VerticalStack.Children.Add(Icono);
                 }

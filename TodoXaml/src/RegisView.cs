@@ -8,7 +8,6 @@ using Microsoft.WindowsAzure.MobileServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SQLite.Net;
-using TodoXaml;
 using Xamarin.Forms;
 
 namespace TodoXaml
@@ -248,7 +247,7 @@ namespace TodoXaml
 								}
 								catch(Exception ex)
 								{
-									await DisplayAlert(String.Empty,""+ex.Message,String.Empty);
+									await DisplayAlert(String.Empty,ex.Message,String.Empty);
 								}
 								App.UserIdManager=uTA.id;
 								this.mainStackLayOut.Children.Clear ();

@@ -45,7 +45,7 @@ namespace TodoXaml
 			if (Device.OS == TargetPlatform.iOS)
 			{
 				this.Title = "Configuracion";
-				this.Icon = (FileImageSource)"settings.png";
+				this.Icon = "settings.png";
 			}
 
 
@@ -266,13 +266,13 @@ namespace TodoXaml
 				                if (us.SettingId == "46C3126D-7D4E-43AC-9DD8-13677ED0D0E5")
 				                {
 				                    gpsSwitch.ClassId += "|" + us.id;
-				                    gpsSwitch.On = Convert.ToBoolean(us.SettingOn);
+				                    gpsSwitch.On = us.SettingOn;
 
 				                }
 				                if (us.SettingId == "E2B219E4-C1E2-435E-BEFF-8725E1454085")
 				                {
 				                    notifSwitch.ClassId += "|" + us.id;
-				                    notifSwitch.On = Convert.ToBoolean(us.SettingOn);
+				                    notifSwitch.On = us.SettingOn;
 				                }
 				            }
 				        }

@@ -16,7 +16,7 @@ namespace TodoXaml
 			var desc = new Label();
 			desc.SetBinding(Label.TextProperty, "ItemDesc");
 			desc.TextColor = Color.White;
-			desc.FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label));;
+			desc.FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label));
 			desc.YAlign = TextAlignment.Center;
 
 			var items = new Label();
@@ -37,7 +37,7 @@ namespace TodoXaml
 				{
 					// The alert is shown on the ContentPage reached by walking five parents up
 					// from the image (row, list, page stack, absolute layout, page).
-					await ((ContentPage)((AbsoluteLayout)((StackLayout)((ListView)((StackLayout)((Image)fav).ParentView).ParentView).ParentView).ParentView).ParentView).DisplayAlert("Conexion", "Sin Conexion A Internet", "Aceptar");
+					await ((ContentPage)((AbsoluteLayout)((StackLayout)((ListView)((StackLayout)fav.ParentView).ParentView).ParentView).ParentView).ParentView).DisplayAlert("Conexion", "Sin Conexion A Internet", "Aceptar");
 					return;
 
 				}
@@ -45,7 +45,7 @@ namespace TodoXaml
 				try
 				{
 					var item = BindingContext as Item;
-					var list = (ListView)((UserItemCell)((StackLayout)((Image)fav).Parent).Parent).Parent;
+					var list = (ListView)((UserItemCell)((StackLayout)fav.Parent).Parent).Parent;
 
 					var users = new UserItem();
 
@@ -74,14 +74,14 @@ namespace TodoXaml
 
 					var itemlist = ((IEnumerable<Item>)list.ItemsSource).ToList();
 					// ItemsSource is cleared first so the list redraws with the changed item.
-					list.ItemsSource = default(IEnumerable<Item>);
+					list.ItemsSource = null;
 					// Only items with nReg 1 or 2 are kept, marked ones first.
-					list.ItemsSource = ((List<Item>)itemlist.Where(a => a.nReg == 1 || a.nReg == 2).ToList()).OrderBy(o => o.nReg).ToList();
+					list.ItemsSource = itemlist.Where(a => a.nReg == 1 || a.nReg == 2).ToList().OrderBy(o => o.nReg).ToList();
 
 				}
 				catch (Exception ex)
 				{
-					await ((ContentPage)((AbsoluteLayout)((StackLayout)((ListView)((StackLayout)((Image)fav).ParentView).ParentView).ParentView).ParentView).ParentView).DisplayAlert("Conexion", ex.Message, "Aceptar");
+					await ((ContentPage)((AbsoluteLayout)((StackLayout)((ListView)((StackLayout)fav.ParentView).ParentView).ParentView).ParentView).ParentView).DisplayAlert("Conexion", ex.Message, "Aceptar");
 				}
 			};
 			fav.GestureRecognizers.Add(favimg);
@@ -96,7 +96,7 @@ namespace TodoXaml
 				App.IsConn = App.ConnServ.IsConnected();
 				if (!App.IsConn)
 				{
-					await ((ContentPage)((AbsoluteLayout)((StackLayout)((ListView)((StackLayout)((Image)delfav).ParentView).ParentView).ParentView).ParentView).ParentView).DisplayAlert("Conexion", "Sin Conexion A Internet", "Aceptar");
+					await ((ContentPage)((AbsoluteLayout)((StackLayout)((ListView)((StackLayout)delfav.ParentView).ParentView).ParentView).ParentView).ParentView).DisplayAlert("Conexion", "Sin Conexion A Internet", "Aceptar");
 					return;
 
 				}

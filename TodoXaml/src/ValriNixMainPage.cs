@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
@@ -217,7 +216,7 @@ namespace TodoXaml
                     else
                     {
                         // The list is cleared first, so it stays empty when nothing matches.
-                        lv.ItemsSource = (IEnumerable)null;
+                        lv.ItemsSource = null;
                         List<OfferApi> OaShow;
                         if (tla == 0)
                         {
@@ -337,7 +336,7 @@ namespace TodoXaml
                     }
                     else
                     {
-                        lv.ItemsSource = (IEnumerable)null;
+                        lv.ItemsSource = null;
                         if (RealmPicker.Items[RealmPicker.SelectedIndex].ToString() != "Todas las Categorias")
                         {
                             // Refreshes RealmSelected only for a real category. "Todas las
@@ -1833,7 +1832,7 @@ namespace TodoXaml
                 c = withAccents[i];
                 // Trim on the search side never changes a single letter, but it lets the last
                 // entry act as a deletion.
-                text = text.Replace(c.ToString().Trim(), "AAAAAAaaaaaEEEEeeeeIIIIiiiiOOOOOoooooUUUuuuuCc  ".ToCharArray()[i].ToString().Trim());
+                text = text.Replace(c.ToString().Trim(), "AAAAAAaaaaaEEEEeeeeIIIIiiiiOOOOOoooooUUUuuuuCc  "[i].ToString().Trim());
             }
 
             return text;

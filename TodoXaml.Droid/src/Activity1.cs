@@ -129,9 +129,8 @@ namespace TodoXaml
             {
                 await App.ClientManager.GetTable<UserLogInfo>().InsertAsync(item2);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string err = e.Message;
             }
       
             App.Latitude = 0.0;

@@ -62,8 +62,7 @@ namespace TodoXaml
 			if (geolocator1 == null) {
 				try{
 				geolocator1 = DependencyService.Get<IGeolocator> ();
-				}catch(Exception ex){
-					string strEx = ex.Message;
+				}catch(Exception){
 				}
 			}
 

@@ -180,8 +180,7 @@ namespace TodoXaml
 				}
 				catch (Exception ex)
 				{
-					Exception ex2 = ex;
-					await DisplayAlert("Insertar Producto", ex2.Message, "Aceptar");
+					await DisplayAlert("Insertar Producto", ex.Message, "Aceptar");
 				}
 			};
 
@@ -380,8 +379,7 @@ namespace TodoXaml
 				}
 				catch (Exception ex)
 				{
-					Exception ex2 = ex;
-					await DisplayAlert("Mi Lista", ex2.Message, "Aceptar");
+					await DisplayAlert("Mi Lista", ex.Message, "Aceptar");
 				}
 			};
 
@@ -413,11 +411,7 @@ namespace TodoXaml
 				absoluteLayout.Children.Add(imgBanner, new Rectangle(0, App.ScreenSize.Height - 133, App.ScreenSize.Width, 70));
 			}
 
-			IDisplay metric = null;
-			if (metric == null)
-			{
-				metric = DependencyService.Get<IDisplay>(DependencyFetchTarget.GlobalInstance);
-			}
+			IDisplay metric = DependencyService.Get<IDisplay>(DependencyFetchTarget.GlobalInstance);
 
 			// Proportional bounds: centered and covering 80% of each dimension. It and closeImg
 			// start hidden.
@@ -546,8 +540,7 @@ namespace TodoXaml
 			{
 				if (App.Database.GetItems_L_Realm2().ToList().Count() == 0)
 				{
-					var task = App.ClientManager.InvokeApiAsync<List<Realm>>("getrealm?rid=TODOS", HttpMethod.Get, null);
-					App.__Realms = await task;
+					App.__Realms = await App.ClientManager.InvokeApiAsync<List<Realm>>("getrealm?rid=TODOS", HttpMethod.Get, null);
 
 					foreach (var r in App.__Realms)
 					{
@@ -603,8 +596,7 @@ namespace TodoXaml
 				string[] wordsStrToSearch = LastDateStr.Split(new char[] { ' ' });
 				LastDateStr = LastDateStr.Replace(wordsStrToSearch[0], LastDateStr2);
 
-				var task = App.ClientManager.InvokeApiAsync<List<Realm>>("getscchange?upddate=" + LastDateStr, HttpMethod.Get, null);
-				realmsApi = await task;
+				realmsApi = await App.ClientManager.InvokeApiAsync<List<Realm>>("getscchange?upddate=" + LastDateStr, HttpMethod.Get, null);
 
 				if (realmsApi.Count > 0)
 				{
@@ -903,8 +895,7 @@ namespace TodoXaml
 				activity.IsVisible = false;
 				activity.IsRunning = false;
 				activity.IsEnabled = false;
-				Exception ex2 = ex;
-				await DisplayAlert("MI LISTA", ex2.Message, "ACEPTAR");
+				await DisplayAlert("MI LISTA", ex.Message, "ACEPTAR");
 			}
 		}
 

@@ -262,9 +262,8 @@ namespace TodoXaml
                     try
                     {
                         await App.ClientManager.GetTable<UserLogInfo>().InsertAsync(usrlog);
-                    } catch(Exception ex)
+                    } catch(Exception)
                     {
-                       var mylogst = ex.Message;
                     }
 
 
@@ -317,9 +316,7 @@ namespace TodoXaml
                         }
                         catch (Exception ex)
                         {
-                           Exception myex = ex;
-
-                            await DisplayAlert("Registro De Usuarios", myex.Message, "Aceptar");
+                            await DisplayAlert("Registro De Usuarios", ex.Message, "Aceptar");
 
                         }
 
@@ -395,11 +392,9 @@ namespace TodoXaml
                     {  //Si es una cancelación
                     }
                 }
-                catch (System.Exception ex)
+                catch (System.Exception)
                 {
-                    Exception myex = ex;
                     ContentPage conpag = new ContentPage();
-                    string Mess = myex.Message;
  
 
                     await conpag.DisplayAlert("Error", "Sin Conexion", "OK", null);

@@ -311,13 +311,12 @@ namespace TodoXaml
 						await DisplayAlert("Usuario","La contraseña y la confirmacion no son iguales, por favor revisalas","Aceptar");
 					}
 				}
-				catch(Exception exuop)
+				catch(Exception)
 				{
 					this.activity.IsVisible=false;
 					this.activity.IsRunning=false;
 					this.activity.IsEnabled=false;
 					this.btnRegister.IsEnabled=true;
-					var exmsg = exuop.Message;
 					await DisplayAlert("Registro De Usuarios","Error al registrar usuario","Aceptar");
 				}
 			};

@@ -283,9 +283,8 @@ namespace TodoXaml
 				        gpsSwitch.OnChanged += gpsSwitchOnChanged;
 				        notifSwitch.OnChanged += notifSwitchOnChanged;
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				string lblErr = ex.Message;
 				await DisplayAlert("SETTINGS", "Error al descargar la configuracion del usuario", "Aceptar");
 			}
 
@@ -332,9 +331,8 @@ namespace TodoXaml
 
 				await App.ClientManager.GetTable<UserSetting>().UpdateAsync(gpsSw);
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				string lblErr = ex.Message;
 				await DisplayAlert("SETTINGS", "Error al actualizar configuracion", "Aceptar");
 			}
 		}
@@ -373,9 +371,8 @@ namespace TodoXaml
 
 				await App.ClientManager.GetTable<UserSetting>().UpdateAsync(gpsSw);
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				string lblErr = ex.Message;
 				await DisplayAlert("SETTINGS", "Error al actualizar configuracion", "Aceptar");
 			}
 		}

@@ -69,8 +69,7 @@ namespace TodoXaml
 
 						}
 						var le = App.Database.GetItems();
-						Item item2 = item;
-						var synid = item2.id;
+						var synid = item.id;
 						foreach (Item trx in cts)
 						{
 							synid = trx.id + synid;
@@ -117,8 +116,7 @@ namespace TodoXaml
 
 						}
 						var le = App.Database.GetItems();
-						Item item2 = item;
-						var synid = item2.id;
+						var synid = item.id;
 						foreach (Item trx in cts)
 						{
 							synid = trx.id + synid;
@@ -182,8 +180,7 @@ namespace TodoXaml
 
 						}
 						var le = App.Database.GetItems();
-						Item item2 = item;
-						var synid = item2.id;
+						var synid = item.id;
 						foreach (Item trx in cts)
 						{
 							synid = trx.id + synid;

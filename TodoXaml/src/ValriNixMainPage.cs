@@ -122,11 +122,9 @@ namespace TodoXaml
                     App.GeolocatorManager.PositionError += new EventHandler<PositionErrorEventArgs>(OnListeningError);
                     App.GeolocatorManager.PositionChanged += new EventHandler<PositionEventArgs>(OnPositionChanged);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    // The exception text is kept only in a local, and the user sees an alert with
-                    // empty text.
-                    string s = ex.Message;
+                    // The user sees an alert with empty text.
                     DisplayAlert(string.Empty, string.Empty, string.Empty);
                 }
             }
@@ -450,9 +448,8 @@ namespace TodoXaml
                 {
                     await App.ClientManager.GetTable<UserAction>().InsertAsync(userAction);
                 }
-                catch (Exception error)
+                catch (Exception)
                 {
-                    string mensaje = error.Message;
                     await DisplayAlert("Especiales", "Sin conexion a internet", "Aceptar");
                 };
             };
@@ -609,9 +606,8 @@ namespace TodoXaml
                         lv.ItemTemplate = cellOffer;
                     }
                 }
-                catch (Exception error)
+                catch (Exception)
                 {
-                    string mensaje = error.Message;
                     await DisplayAlert("Especiales", "Error al cargar especiales, reintente mas tarde", "Aceptar");
                 };
             };
@@ -692,12 +688,7 @@ namespace TodoXaml
             absoluteLayout.Children.Add(backgroundImage, new Rectangle(0.5, 0.5, 0.8, 0.8), AbsoluteLayoutFlags.All);
 
             // Font Size Activation
-            IDisplay FS = null;
-
-            if (FS == null)
-            {
-                FS = DependencyService.Get<IDisplay>();
-            }
+            IDisplay FS = DependencyService.Get<IDisplay>();
 
 
             absoluteLayout.Children.Add(backgroundImage, new Rectangle(0.5, 0.5, 0.8, 0.8), AbsoluteLayoutFlags.All);
@@ -930,9 +921,8 @@ namespace TodoXaml
                              ($"getsc?scid=TODOS&offertype=O&realmid={App.RealManager}", HttpMethod.Get, null);
                         Store = await App.StoreManager.GetTasksAsync();
                     }
-                    catch (Exception error)
+                    catch (Exception)
                     {
-                        string mensaje = error.Message;
                         await DisplayAlert("Especiales", "Sin conexion a internet", "Aceptar");
                         appearing--;
                         return;
@@ -1094,8 +1084,7 @@ namespace TodoXaml
                     }
                     catch (Exception error)
                     {
-                        var ex = error;
-                        await DisplayAlert("ESPECIALES", ex.Message, "ACEPTAR");
+                        await DisplayAlert("ESPECIALES", error.Message, "ACEPTAR");
                     }
 
                     // No banner hand-off pending. A specific store lists all its offers, and "all
@@ -1319,9 +1308,8 @@ namespace TodoXaml
                         }
                         CreateBanner();
                     }
-                    catch (Exception error)
+                    catch (Exception)
                     {
-                        string mensaje = error.Message;
                         await DisplayAlert("ESPECIALES", "No se puede conectar a la base de datos", "ACEPTAR");
                     }
                 }
@@ -1331,9 +1319,8 @@ namespace TodoXaml
                 lblCat.HorizontalTextAlignment = TextAlignment.Center;
                 lblCat.FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label));
             }
-            catch (Exception error)
+            catch (Exception)
             {
-                string mensaje = error.Message;
                 activity.IsVisible = false;
                 activity.IsRunning = false;
                 activity.IsEnabled = false;

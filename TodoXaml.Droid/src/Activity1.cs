@@ -109,14 +109,14 @@ namespace TodoXaml
                 return;
 
             App.logview.mainStackLayOut.Children.Clear();
-            App.logview._lblLoading_.Text = "MainActivity.Actualizando la Información de los especiales...";
-            App.logview._lblLoading_.FontSize = Device.GetNamedSize(NamedSize.Default, typeof(Label));
-            App.logview._activity_.VerticalOptions = LayoutOptions.Center;
-            App.logview._activity_.HorizontalOptions = LayoutOptions.Center;
-            App.logview.mainStackLayOut.Children.Add(App.logview._lblLoading_);
-            App.logview.mainStackLayOut.Children.Add(App.logview._activity_);
-            App.logview._activity_.IsVisible = true;
-            App.logview._activity_.IsRunning = true;
+            App.logview.loadingLabel.Text = "MainActivity.Actualizando la Información de los especiales...";
+            App.logview.loadingLabel.FontSize = Device.GetNamedSize(NamedSize.Default, typeof(Label));
+            App.logview.loadingActivity.VerticalOptions = LayoutOptions.Center;
+            App.logview.loadingActivity.HorizontalOptions = LayoutOptions.Center;
+            App.logview.mainStackLayOut.Children.Add(App.logview.loadingLabel);
+            App.logview.mainStackLayOut.Children.Add(App.logview.loadingActivity);
+            App.logview.loadingActivity.IsVisible = true;
+            App.logview.loadingActivity.IsRunning = true;
 
             String cuid = App.FbId;
 
@@ -191,9 +191,9 @@ namespace TodoXaml
 
             App.UserIdManager = result.First().id;
          
-            App.logview._activity_.IsVisible = false;
-            App.logview._activity_.IsRunning = false;
-            App.logview._activity_.IsEnabled = false;
+            App.logview.loadingActivity.IsVisible = false;
+            App.logview.loadingActivity.IsRunning = false;
+            App.logview.loadingActivity.IsEnabled = false;
 
             App.FbId = string.Empty;
 

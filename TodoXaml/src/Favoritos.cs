@@ -173,8 +173,8 @@ namespace TodoXaml
 					string function = "getitem?userid=" + App.UserIdManager + "&realmid=" + realmId;
 					items = await App.ClientManager.InvokeApiAsync<List<Item>>(function, HttpMethod.Get, null);
 
-					var itemsffvYN = items.Where(HasToSearch).ToList();
-					lv.ItemsSource = itemsffvYN;
+					var matchingItems = items.Where(HasToSearch).ToList();
+					lv.ItemsSource = matchingItems;
 
 					await DisplayAlert("Insertar Producto", "El producto se añadió con exito", "Aceptar");
 				}

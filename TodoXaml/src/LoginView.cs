@@ -57,9 +57,9 @@ namespace TodoXaml
 
         public StackLayout mainStackLayOut;
 
-        public ActivityIndicator _activity_;
+        public ActivityIndicator loadingActivity;
 
-        public Label _lblLoading_;
+        public Label loadingLabel;
 
 
         private IEmailService EmailService;
@@ -110,8 +110,8 @@ namespace TodoXaml
             scheduler = TaskScheduler.FromCurrentSynchronizationContext();
 
 
-            _activity_ = new ActivityIndicator { Color = Color.White, IsEnabled = true };
-            _lblLoading_ = new Label { };
+            loadingActivity = new ActivityIndicator { Color = Color.White, IsEnabled = true };
+            loadingLabel = new Label { };
 
             activity = new ActivityIndicator { Color = Color.White, IsEnabled = true };
             lblLoading = new Label { };
@@ -140,9 +140,9 @@ namespace TodoXaml
 
             btnRegister.Clicked += (object sender, EventArgs e) =>
             {
-                RegisView delPage = new RegisView();
+                RegisView regisView = new RegisView();
 
-                var navigationPage = new NavigationPage(delPage);
+                var navigationPage = new NavigationPage(regisView);
 
                 this.Navigation.PushModalAsync(navigationPage);
 
@@ -231,25 +231,25 @@ namespace TodoXaml
 
 
                     this.mainStackLayOut.Children.Clear();
-                    ActivityIndicator _activity_ = new ActivityIndicator { Color = Color.White, IsEnabled = true };
+                    ActivityIndicator loadingActivity = new ActivityIndicator { Color = Color.White, IsEnabled = true };
 
-                    Label _lblLoading_ = new Label { };
+                    Label loadingLabel = new Label { };
 
                     if (App.__DeviceOSGlobal == "Android")
                     {
-                        _lblLoading_.TextColor = Color.White;
+                        loadingLabel.TextColor = Color.White;
                     }
-                    _lblLoading_.Text = "Loginview.197.Actualizando la Información de los especiales...";
-                    _lblLoading_.FontSize = Device.GetNamedSize(NamedSize.Default, typeof(Label));
-                    _activity_.VerticalOptions = LayoutOptions.Center;
-                    _activity_.HorizontalOptions = LayoutOptions.Center;
+                    loadingLabel.Text = "Loginview.197.Actualizando la Información de los especiales...";
+                    loadingLabel.FontSize = Device.GetNamedSize(NamedSize.Default, typeof(Label));
+                    loadingActivity.VerticalOptions = LayoutOptions.Center;
+                    loadingActivity.HorizontalOptions = LayoutOptions.Center;
 
-                    this.mainStackLayOut.Children.Add(_lblLoading_);
-                    this.mainStackLayOut.Children.Add(_activity_);
+                    this.mainStackLayOut.Children.Add(loadingLabel);
+                    this.mainStackLayOut.Children.Add(loadingActivity);
 
-                    _activity_.IsVisible = true;
-                    _activity_.IsRunning = true;
-                    _activity_.IsEnabled = true;
+                    loadingActivity.IsVisible = true;
+                    loadingActivity.IsRunning = true;
+                    loadingActivity.IsEnabled = true;
 
                     string facebookId = user.UserId;
                     facebookId = facebookId.Substring(facebookId.IndexOf(':') + 1);
@@ -329,24 +329,24 @@ namespace TodoXaml
 
                     App.UserLoggedManager = usuario.First();
 
-                    AuthInfo ans = new AuthInfo();
-                    ans.UserName = usuario.First().UserName;
-                    ans.UserId = usuario.First().id;
+                    AuthInfo authInfo = new AuthInfo();
+                    authInfo.UserName = usuario.First().UserName;
+                    authInfo.UserId = usuario.First().id;
 
-                    App.Database.SaveItem(ans);
+                    App.Database.SaveItem(authInfo);
 
 
                     App.UserIdManager = usuario.First().id;
 
-                    List<OfferLite> res2 = App.Database.GetItemsOfferLite().ToList();
-                    List<ItemLite> res1 = App.Database.GetItemsLite().ToList();
+                    List<OfferLite> dboffers = App.Database.GetItemsOfferLite().ToList();
+                    List<ItemLite> dbitems = App.Database.GetItemsLite().ToList();
 
-                    foreach (var item in res2)
+                    foreach (var item in dboffers)
                     {
                         App.Database.DeleteItemOffer(item.ID);
                     }
 
-                    foreach (var item in res1)
+                    foreach (var item in dbitems)
                     {
                         App.Database.DeleteItemLite(item.ID);
                     }
@@ -357,27 +357,27 @@ namespace TodoXaml
 
 
 
-                    ValriNixMainPage foo = new ValriNixMainPage();
+                    ValriNixMainPage valriNixMainPage = new ValriNixMainPage();
 
-                    Favoritos foo2 = new Favoritos();
-                    Scan foo3 = new Scan();
-                    SettingsPage foo4 = new SettingsPage();
+                    Favoritos favoritos = new Favoritos();
+                    Scan scan = new Scan();
+                    SettingsPage settingsPage = new SettingsPage();
 
                     TabbedPage page = new TabbedPage();
 
-                    page.Children.Add(foo);
-                    page.Children.Add(foo2);
-                    page.Children.Add(foo3);
-                    page.Children.Add(foo4);
+                    page.Children.Add(valriNixMainPage);
+                    page.Children.Add(favoritos);
+                    page.Children.Add(scan);
+                    page.Children.Add(settingsPage);
 
 
                     App.myTabbedPage = page;
 
                     await this.Navigation.PushModalAsync(App.myTabbedPage);
 
-                    _activity_.IsVisible = false;
-                    _activity_.IsRunning = false;
-                    _activity_.IsEnabled = false;
+                    loadingActivity.IsVisible = false;
+                    loadingActivity.IsRunning = false;
+                    loadingActivity.IsEnabled = false;
 
                     await this.Navigation.PopAsync();
 
@@ -423,7 +423,7 @@ namespace TodoXaml
         {
             List<UserTbl> usuario = new List<UserTbl>();
 
-            AuthInfo ans;
+            AuthInfo authInfo;
             Exception mye = null;
 
             try
@@ -442,14 +442,14 @@ namespace TodoXaml
             {
                 App.UserLoggedManager = usuario.First();
 
-                ans = new AuthInfo();
-                ans.UserName = usuario.First().UserName;
-                ans.UserId = usuario.First().id;
+                authInfo = new AuthInfo();
+                authInfo.UserName = usuario.First().UserName;
+                authInfo.UserId = usuario.First().id;
 
 
                 try
                 {
-                    App.Database.SaveItem(ans);
+                    App.Database.SaveItem(authInfo);
                 }
                 catch (Exception caught)
                 {
@@ -467,57 +467,57 @@ namespace TodoXaml
 
 
                 this.mainStackLayOut.Children.Clear();
-                ActivityIndicator _activity_ = new ActivityIndicator { Color = Color.White, IsEnabled = true };
+                ActivityIndicator loadingActivity = new ActivityIndicator { Color = Color.White, IsEnabled = true };
 
-                Label _lblLoading_ = new Label { };
+                Label loadingLabel = new Label { };
                                
                 if (App.__DeviceOSGlobal == "Android")
                 {
-                    _lblLoading_.TextColor = Color.White;
+                    loadingLabel.TextColor = Color.White;
                 }
-                _lblLoading_.Text = "LoginView.441.Actualizando la Información de los especiales...";
-                _activity_.VerticalOptions = LayoutOptions.Center;
-                _activity_.HorizontalOptions = LayoutOptions.Center;
+                loadingLabel.Text = "LoginView.441.Actualizando la Información de los especiales...";
+                loadingActivity.VerticalOptions = LayoutOptions.Center;
+                loadingActivity.HorizontalOptions = LayoutOptions.Center;
 
-                this.mainStackLayOut.Children.Add(_lblLoading_);
-                this.mainStackLayOut.Children.Add(_activity_);
+                this.mainStackLayOut.Children.Add(loadingLabel);
+                this.mainStackLayOut.Children.Add(loadingActivity);
 
-                _activity_.IsVisible = true;
-                _activity_.IsRunning = true;
-                _activity_.IsEnabled = true;
+                loadingActivity.IsVisible = true;
+                loadingActivity.IsRunning = true;
+                loadingActivity.IsEnabled = true;
 
-                List<OfferLite> res2 = App.Database.GetItemsOfferLite().ToList();
-                List<ItemLite> res1 = App.Database.GetItemsLite().ToList();
+                List<OfferLite> dboffers = App.Database.GetItemsOfferLite().ToList();
+                List<ItemLite> dbitems = App.Database.GetItemsLite().ToList();
 
-                foreach (var item in res2)
+                foreach (var item in dboffers)
                 {
                     App.Database.DeleteItemOffer(item.ID);
                 }
 
-                foreach (var item in res1)
+                foreach (var item in dbitems)
                 {
                     App.Database.DeleteItemLite(item.ID);
                 }
 
                 await App.LoadData();
 
-                _activity_.IsRunning = false;
-                _activity_.IsVisible = false;
-                _activity_.IsEnabled = false;
+                loadingActivity.IsRunning = false;
+                loadingActivity.IsVisible = false;
+                loadingActivity.IsEnabled = false;
 
 
-                ValriNixMainPage foo = new ValriNixMainPage();
+                ValriNixMainPage valriNixMainPage = new ValriNixMainPage();
 
-                Favoritos foo2 = new Favoritos();
-                Scan foo3 = new Scan();
-                SettingsPage foo4 = new SettingsPage();
+                Favoritos favoritos = new Favoritos();
+                Scan scan = new Scan();
+                SettingsPage settingsPage = new SettingsPage();
 
                 TabbedPage page = new TabbedPage();
 
-                page.Children.Add(foo);
-                page.Children.Add(foo2);
-                page.Children.Add(foo3);
-                page.Children.Add(foo4);
+                page.Children.Add(valriNixMainPage);
+                page.Children.Add(favoritos);
+                page.Children.Add(scan);
+                page.Children.Add(settingsPage);
 
 
 

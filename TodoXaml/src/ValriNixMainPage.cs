@@ -1109,16 +1109,16 @@ namespace TodoXaml
                         if (App.BannerStoreChainId != string.Empty)
                         {
                             StoreChainSelected = Sc.Where(x => x.id == App.BannerStoreChainId).First();
-                            var notfound = 0;
+                            var chainIndex = 0;
                             foreach (var storeChainName in StorePicker.Items)
                             {
                                 if (storeChainName == StoreChainSelected.StoreChainName)
                                 {
                                     break;
                                 }
-                                notfound++;
+                                chainIndex++;
                             };
-                            StorePicker.SelectedIndex = notfound;
+                            StorePicker.SelectedIndex = chainIndex;
                         }
                         // A banner asked for a search. SearchText runs it only if the text is
                         // empty or ends in a single space.
@@ -1185,12 +1185,12 @@ namespace TodoXaml
                         string np_time2 = last_date2.Month.ToString() + "/" + last_date2.Day.ToString() + "/" + last_date2.Year.ToString();
                         string[] dateAndTime2 = last_date_str2.Split(' ');
                         last_date_str2 = last_date_str2.Replace(dateAndTime2[0], np_time2);
-                        var itApiList = await App.ClientManager.InvokeApiAsync<List<OfferApi>>
+                        var offerApiList = await App.ClientManager.InvokeApiAsync<List<OfferApi>>
                              ($"getofferaux?offertype=O&userid={App.UserIdManager}&realmid=TODAS LAS CATEGORIAS&upddate={last_date_str2}", HttpMethod.Get, null);
-                        if (itApiList.Count() > 0)
+                        if (offerApiList.Count() > 0)
                         {
                             isChanged = true;
-                            foreach (var oa in itApiList)
+                            foreach (var oa in offerApiList)
                             {
                                 OfferLite offerLite = App.OfferApi2OfferLite(oa);
                                 App.Database.SaveItemOffer(offerLite);
@@ -1205,13 +1205,13 @@ namespace TodoXaml
                         string np_time3 = last_date3.Month.ToString() + "/" + last_date3.Day.ToString() + "/" + last_date3.Year.ToString();
                         string[] dateAndTime3 = last_date_str3.Split(' ');
                         last_date_str3 = last_date_str3.Replace(dateAndTime3[0], np_time3);
-                        itApiList = await App.ClientManager.InvokeApiAsync<List<OfferApi>>
+                        offerApiList = await App.ClientManager.InvokeApiAsync<List<OfferApi>>
                              ($"getofferaux2?offertype=O&userid={App.UserIdManager}&realmid=TODAS LAS CATEGORIAS&upddate={last_date_str3}", HttpMethod.Get, null);
 
-                        if (itApiList.Count() > 0)
+                        if (offerApiList.Count() > 0)
                         {
                             isChanged = true;
-                            foreach (var oa in itApiList)
+                            foreach (var oa in offerApiList)
                             {
                                 var index = App.OfferApiManager.FindIndex(x => x.id == oa.id);
                                 if (index > -1)
@@ -1244,13 +1244,13 @@ namespace TodoXaml
                         string np_time4 = last_date4.Month.ToString() + "/" + last_date4.Day.ToString() + "/" + last_date4.Year.ToString();
                         string[] dateAndTime4 = last_date_str4.Split(' ');
                         last_date_str4 = last_date_str4.Replace(dateAndTime4[0], np_time4);
-                        var itItApiList = await App.ClientManager.InvokeApiAsync<List<Item>>
+                        var itApiList = await App.ClientManager.InvokeApiAsync<List<Item>>
                             ($"getitemaux?userid={App.UserIdManager}&realmid={App.RealManager}&upddate={last_date_str4}", HttpMethod.Get, null);
-                        if (itItApiList.Count() > 0)
+                        if (itApiList.Count() > 0)
                         {
                             isChanged = true;
-                            App.UpdateItemLite(itItApiList);
-                            foreach (var oa in itItApiList)
+                            App.UpdateItemLite(itApiList);
+                            foreach (var oa in itApiList)
                             {
                                 // Unlike the first load, changed items keep their position here.
                                 var index = App.ItemApiManager.FindIndex(x => x.id == oa.id);
@@ -1285,16 +1285,16 @@ namespace TodoXaml
                             if (App.BannerStoreChainId != string.Empty)
                             {
                                 StoreChainSelected = Sc.Where(x => x.id == App.BannerStoreChainId).First();
-                                var notfound = 0;
+                                var chainIndex = 0;
                                 foreach (var storeChainName in StorePicker.Items)
                                 {
                                     if (storeChainName == StoreChainSelected.StoreChainName)
                                     {
                                         break;
                                     }
-                                    notfound++;
+                                    chainIndex++;
                                 };
-                                StorePicker.SelectedIndex = notfound;
+                                StorePicker.SelectedIndex = chainIndex;
                             }
 
                             if (App.BannerSearchStr != string.Empty)
